@@ -4,59 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace QUAVIRIX.PhoneLib.BTPair
 {
-    #region Enums
-
-    /// <summary>
-    /// Profile IDs as Enum
-    /// </summary>
-    public enum BtServiceClassUUID
-    {
-        /// <summary>
-        /// Returned by UUIDFromNumber for any 16-bit value not listed here; it is distinct from
-        /// Any.
-        /// </summary>
-        Invalid                                                 = -1,
-
-        ServiceDiscoveryServerServiceClassID_UUID16             = 0x1000,
-        BrowseGroupDescriptorServiceClassID_UUID16              = 0x1001,
-        PublicBrowseGroupServiceClassID_UUID16                  = 0x1002,
-        SerialPortServiceClassID_UUID16                         = 0x1101,
-        LANAccessUsingPPPServiceClassID_UUID16                  = 0x1102,
-        DialupNetworkingServiceClassID_UUID16                   = 0x1103,
-        IrMCSyncServiceClassID_UUID16                           = 0x1104,
-        OBEXObjectPushServiceClassID_UUID16                     = 0x1105,
-        OBEXFileTransferServiceClassID_UUID16                   = 0x1106,
-        IrMcSyncCommandServiceClassID_UUID16                    = 0x1107,
-        HeadsetServiceClassID_UUID16                            = 0x1108,
-        CordlessServiceClassID_UUID16                           = 0x1109,
-        AudioSourceServiceClassID_UUID16                        = 0x110A,
-        AudioSinkServiceClassID_UUID16                          = 0x110B,
-        AV_RemoteControlTargetServiceClassID_UUID16             = 0x110C,
-        AdvancedAudioDistributionServiceClassID_UUID16          = 0x110D,
-        AV_RemoteControlServiceClassID_UUID16                   = 0x110E,
-        VideoConferencingServiceClassID_UUID16                  = 0x110F,
-        IntercomServiceClassID_UUID16                           = 0x1110,
-        FaxServiceClassID_UUID16                                = 0x1111,
-        HeadsetAudioGatewayServiceClassID_UUID16                = 0x1112,
-        PANUServiceClassID_UUID16                               = 0x1115,
-        NAPServiceClassID_UUID16                                = 0x1116,
-        GNServiceClassID_UUID16                                 = 0x1117,
-        HandsfreeServiceClassID_UUID16                          = 0x111E,
-        HandsfreeAudioGatewayServiceClassID_UUID16              = 0x111F,
-        PnPInformationServiceClassID_UUID16                     = 0x1200,
-        GenericNetworkingServiceClassID_UUID16                  = 0x1201,
-        GenericFileTransferServiceClassID_UUID16                = 0x1202,
-        GenericAudioServiceClassID_UUID16                       = 0x1203,
-        GenericTelephonyServiceClassID_UUID16                   = 0x1204,
-
-        /// <summary>
-        /// Zero marks an empty profile slot; ProfileInfo.FromBuffer drops entries with this ID.
-        /// </summary>
-        Any                                                     = 0
-    }
-
-    #endregion
-
     /// <summary>
     /// These structs reside inside BtPairApi.dll.
     /// </summary>
@@ -265,8 +212,7 @@ namespace QUAVIRIX.PhoneLib.BTPair
         {
             string r = "";
 
-            // Shows the name, decimal and hex value; Invalid (-1) cast to UInt16 prints as 65535 /
-            // 0xFFFF.
+            // Shows the name, decimal and hex value; Invalid (2) prints as 2 / 0x2.
             r += "PID: " + m_nProfileID + " (" + (UInt16)m_nProfileID + " / 0x" + 
                 ((UInt16)m_nProfileID).ToString("X", CultureInfo.InvariantCulture) + ") - ";
             r += "Ch: " + m_dwChannel + " - ";
