@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Automotive.VehicleNetworking.SignalService;
 using Microsoft.Automotive.VehicleNetworking.SignalService.ConvergenceMaps;
-using Microsoft.Automotive.VehicleNetworking.SignalService.HardwareMaps;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;

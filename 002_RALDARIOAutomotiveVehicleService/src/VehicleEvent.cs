@@ -125,9 +125,9 @@ namespace RALDARIO.Automotive.VehicleService
             if (this.signal == null)
                 throw new UnsupportedSignalException("Signal not supported in this vehicle configuration");
 
-            // A NotEquals comparison filter raises only when the signal value differs from the
+            // A NotEqualTo comparison filter raises only when the signal value differs from the
             // previous one, which is what separates Changed from Received.
-            SignalFilter[] filters = { new SignalFilterComparison(signal, SignalComparisonOperator.NotEquals) };
+            SignalFilter[] filters = { new SignalFilterComparison(signal, SignalComparisonOperator.NotEqualTo) };
 
             SignalHandler sh = new SignalHandler(filters);
 

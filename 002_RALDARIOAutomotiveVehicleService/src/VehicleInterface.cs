@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Automotive.VehicleNetworking.SignalService;
 using Microsoft.Automotive.VehicleNetworking.SignalService.ConvergenceMaps;
-using Microsoft.Automotive.VehicleNetworking.SignalService.HardwareMaps;
 using Microsoft.Automotive.Proxi;
 
 

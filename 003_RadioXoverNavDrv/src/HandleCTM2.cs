@@ -57,11 +57,11 @@ namespace RadioXoverNavDrv
                 // later calls throw.
                 switch (SignalService.CANBusType)
                 {
-                    case Microsoft.Automotive.VehicleNetworking.SignalService.CanBusType.Can11BIT:
+                    case Microsoft.Automotive.VehicleNetworking.SignalService.CanBusType.Can11Bit:
                         Load11BitMessageMap();
                         break;
 
-                    case Microsoft.Automotive.VehicleNetworking.SignalService.CanBusType.Can29BIT:
+                    case Microsoft.Automotive.VehicleNetworking.SignalService.CanBusType.Can29Bit:
                         Load29BitMessageMap();
                         break;
 

@@ -77,10 +77,10 @@ namespace RadioXoverNavDrv
             {
                 switch (SignalService.CANBusType)
                 {
-                    case CanBusType.Bits11:
+                    case CanBusType.Can11Bit:
                         this.Load11BitMessageMap();
                         break;
-                    case CanBusType.Bits29:
+                    case CanBusType.Can29Bit:
                         this.Load29BitMessageMap();
                         break;
                     default:

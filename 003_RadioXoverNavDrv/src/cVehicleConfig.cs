@@ -39,13 +39,13 @@ namespace RadioXoverNavDrv
 
 	    switch (SignalService.CANBusType)
 	    {
-		case Microsoft.Automotive.VehicleNetworking.SignalService.CanBusType.Can11BIT:
+		case Microsoft.Automotive.VehicleNetworking.SignalService.CanBusType.Can11Bit:
 		    // On an 11-bit bus, the flag is bit 2 of byte 47. On a 29-bit bus, it is bit 6 of byte
 		    // 29. Any other bus type reports not fitted.
 		    navInstalled = (Byte)((Buffer[47] >> 2) & 0x01);
 		    break;
 
-		case Microsoft.Automotive.VehicleNetworking.SignalService.CanBusType.Can29BIT:
+		case Microsoft.Automotive.VehicleNetworking.SignalService.CanBusType.Can29Bit:
 		    navInstalled = (Byte)((Buffer[29] >> 6) & 0x01);
 		    break;
 	    }
