@@ -1,16 +1,12 @@
 using System;
 using System.Runtime.InteropServices;
-using VehicleConfig = Microsoft.Automotive.AutomotiveDataCore.VehicleConfig;
 using Logger = Microsoft.Automotive.Diagnostics.Logger;
 using LogZone = Microsoft.Automotive.Diagnostics.LogZone;
 using SignalService = Microsoft.Automotive.VehicleNetworking.SignalService.SignalService;
 using Signal = Microsoft.Automotive.VehicleNetworking.SignalService.Signal;
 using SignalValue = Microsoft.Automotive.VehicleNetworking.SignalService.SignalValue;
 using SignalFilter = Microsoft.Automotive.VehicleNetworking.SignalService.SignalFilter;
-using SignalValuesEventArgs = Microsoft.Automotive.VehicleNetworking.SignalService.SignalValuesEventArgs;
-using ISignalListener = Microsoft.Automotive.VehicleNetworking.SignalService.ISignalListener;
 using SignalAccess = Microsoft.Automotive.VehicleNetworking.SignalService.SignalAccess;
-using Types = Microsoft.Automotive.VehicleNetworking.SignalService.Types;
 using Microsoft.Automotive.CommunicationServices;
 
 using System.IO;

@@ -10,13 +10,10 @@ using Microsoft.Automotive.Power;
 using Microsoft.Automotive.DigitalIO;
 using Microsoft.Automotive.Threading;
 using Microsoft.Automotive.Speech;
-using Microsoft.Automotive.Speech.Recognition;
 using Microsoft.Automotive.Windows.Controls;
 using Microsoft.Automotive.Windows;
-using Microsoft.Automotive.Windows.Media;
 using Microsoft.Automotive.InterprocessCommunication;
 using Microsoft.Automotive.Telephony;
-using Microsoft.Automotive.GPS;
 
 using QUAVIRIX.PhoneLib.BTPair;
 
@@ -83,7 +80,7 @@ namespace RadioXoverNavDrv
                 // PrivacyEnabled is forced to 1 at startup. It only gets the stored per-phone
                 // value once a phone connects (see BtPhoneConnectedEventHndl), so until then the
                 // privacy setting is treated as enabled.
-                RegistryKey regKey = Registry.LocalMachine.CreateSubKey(@"Software\FIAT\SMS_Reader");
+                RegistryKey regKey = Registry.LocalMachine.CreateSubKey(@"Software\RALRETOR\SMS_Reader");
                 if (null != regKey)
                 {
                     regKey.SetValue("PrivacyEnabled", 1);
@@ -206,7 +203,7 @@ namespace RadioXoverNavDrv
                     //Create object for DriveMe management
                     if (oPhoneStatus.IsC3Device())
                     {
-                        oDriveMe = new DriveMe(StartingDirectory, this);
+                        oDriveMe = new DriveMe(StartingDirectory);
                         oDriveMe.eventDriveMe += new DriveMe.EvtPressHandler(oDriveMe_eventDriveMe);
                         // The DriveMe object and the HMI both raise DriveMe events, and both go to
                         // the same handler.
@@ -1007,7 +1004,7 @@ namespace RadioXoverNavDrv
 
                 // On a language change, the phone-connected handling is repeated so the privacy
                 // menu and phone name are rebuilt in the new language.
-                if (PhoneAppDialer.Value.GetPhoneNetworkStatus(Device.Bluetooth).Status == Telephony.Status.Registered)
+                if (PhoneAppDialer.Value.GetPhoneNetworkStatus(Device.Bluetooth).Status == Status.Registered)
                 {
                     // Passing null args skips the Bluetooth device check in the handler.
                     BtPhoneConnectedEventHndl(null, null);
@@ -1035,7 +1032,7 @@ namespace RadioXoverNavDrv
                 oHmi.SetSpeechLanguage(e.Culture.Name);
                 oHmi.LoadHmiResources(StartingDirectory);
 
-                if (PhoneAppDialer.Value.GetPhoneNetworkStatus(Device.Bluetooth).Status == Telephony.Status.Registered)
+                if (PhoneAppDialer.Value.GetPhoneNetworkStatus(Device.Bluetooth).Status == Status.Registered)
                 {
                     BtPhoneConnectedEventHndl(null, null);
                 }
@@ -1127,7 +1124,7 @@ namespace RadioXoverNavDrv
                         // this connect.
                         oCTM2 = new HandleCTM2();
                     }
-                    RegistryKey regKey = Registry.LocalMachine.CreateSubKey(@"Software\FIAT\SMS_Reader");
+                    RegistryKey regKey = Registry.LocalMachine.CreateSubKey(@"Software\RALRETOR\SMS_Reader");
                     if(null != regKey)
                     {
                         // The SMS reader reads this value, so it must match the connected phone's

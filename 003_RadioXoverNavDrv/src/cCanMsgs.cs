@@ -3,6 +3,7 @@ namespace RadioXoverNavDrv
     using System;
     using System.Threading;
     using Microsoft.Automotive.VehicleNetworking.SignalService;
+    using ConvergenceMaps = Microsoft.Automotive.VehicleNetworking.SignalService.ConvergenceMaps;
     using Microsoft.Automotive.Diagnostics;
     using Microsoft.Automotive.Threading;
 

@@ -11,7 +11,7 @@ namespace RadioXoverNavDrv
         /// Returns the stream placed on the entry whose name matches exactly (case-sensitive); the
         /// caller reads that entry and must close it. A missing entry or any error gives null.
         /// </summary>
-        public static Stream GetStreamFromZipArchive(string srtArchiveFile, string strFile, string strPwd)
+        public static Stream GetStreamFromZipArchive(string srtArchiveFile, string strFile, string strPwd = null)
         {
             try
             {

@@ -49,6 +49,25 @@ namespace RadioXoverNavDrv
         Switch
     }
 
+    /// <summary>
+    /// HMI texts of the driver; each name is its resource key.
+    /// </summary>
+    public enum EREG_HMI_STRINGS
+    {
+        HMI_INCOMING,
+        HMI_CALL,
+        HMI_CONNECTED,
+        HMI_UNKNOWN
+    }
+
+    /// <summary>
+    /// Call-event codes the shell forwards in the low word of the call state change's wParam.
+    /// </summary>
+    public enum WM_BTPhone_CallevtType
+    {
+        CCEVT_All_CONF = 0x08    // all calls joined in a conference, as CallStatus.HFP_CONFERENCECALL
+    }
+
     public enum KeyNav
     {
         AcceptCc,

@@ -40,6 +40,13 @@ namespace RadioXoverNav.Tests
             Assert.True(condition());
         }
 
+        /// <summary>Received pushes the current value once registered; Changed registers on its own thread meanwhile.</summary>
+        static void WaitForRegistration(Func<bool> received)
+        {
+            WaitFor(received);
+            Thread.Sleep(200);
+        }
+
         static List<T> Record<T>(Action<VehicleEvent<T>.VehicleEventHandler> subscribe)
         {
             List<T> seen = new List<T>();
@@ -58,9 +65,9 @@ namespace RadioXoverNav.Tests
             Open("bus 11");
             Signal speed = Map11BIT.BCAN.VEHICLE_SPEED_ODOMETER.VehicleSpeedSignal;
             Write(bus11, speed, 0);
-            List<double> received = Record<double>(h => vehicle.Speed.Received += h);
             List<double> changed = Record<double>(h => vehicle.Speed.Changed += h);
-            WaitFor(() => Copy(received).Length == 1);
+            List<double> received = Record<double>(h => vehicle.Speed.Received += h);
+            WaitForRegistration(() => Copy(received).Length == 1);
 
             Write(bus11, speed, 50);
             Write(bus11, speed, 50);
@@ -103,14 +110,14 @@ namespace RadioXoverNav.Tests
 
             Signal crash = Map29BIT.BCAN.STATUS_SDM.CrashOutputStsSignal;
             Write(bus29, crash, 0);
-            List<int> received = Record<int>(h => vehicle.Crash.Received += h);
             List<int> changed = Record<int>(h => vehicle.Crash.Changed += h);
-            WaitFor(() => Copy(received).Length == 1);
+            List<int> received = Record<int>(h => vehicle.Crash.Received += h);
+            WaitForRegistration(() => Copy(received).Length == 1);
             bus29.SetSignal(new InvalidSignalValue(crash));
             Assert.Throws<ApplicationException>(() => vehicle.Crash.Value);
             Write(bus29, crash, 1);
 
-            WaitFor(() => Copy(received).Length == 2);
+            WaitFor(() => Copy(received).Length == 2 && Copy(changed).Length == 1);
             Assert.Equal(new[] { 0, 1 }, Copy(received));
             Assert.Equal(new[] { 1 }, Copy(changed));
         }

@@ -45,6 +45,7 @@ namespace QUAVIRIX.PhoneLib.BTPair
         GNServiceClassID_UUID16 = 0x1117,
         HandsfreeServiceClassID_UUID16 = 0x111E,
         HandsfreeAudioGatewayServiceClassID_UUID16 = 0x111F,
+        UUID_RadioPhone = 0x111F, // the paired phones the RadioNav driver joins: hands-free audio gateways
         PnPInformationServiceClassID_UUID16 = 0x1200,
         GenericNetworkingServiceClassID_UUID16 = 0x1201,
         GenericFileTransferServiceClassID_UUID16 = 0x1202,

@@ -1,0 +1,98 @@
+using System.IO;
+using Xunit;
+
+namespace RadioXoverNav.Tests
+{
+    public class DriverStartTests
+    {
+        [Fact]
+        public void StartsWithRadioNavOnC3BoardAndLoadsBothPanels()
+        {
+            Start start = new Start().Run("phone PortConnected");
+
+            Assert.Contains("Detected RadioNav", start.Log);
+            Assert.Contains("Detected <C3> board", start.Log);
+            Assert.Contains("Loaded speech res, lang= it-IT", start.Log);
+            Assert.Contains("Loaded display res, lang= it-IT", start.Log);
+            Assert.DoesNotContain("ERROR loading", start.Log);
+            Assert.Contains("|  DRIVE_ME by QUAVIRIX    $Revision: 06 $          |", start.Output);
+            Assert.Contains("[display] layout 26: Anna Phone", start.After("phone PortConnected"));
+        }
+
+        [Fact]
+        public void WithoutRadioNavItReportsRadioXoverAndSetsUpNothingMore()
+        {
+            Start start = new Start().With("proxi 47=00").Run("phone PortConnected");
+
+            Assert.Contains("Detected RadioXover", start.Log);
+            Assert.DoesNotContain("|  DRIVE_ME by QUAVIRIX    $Revision: 06 $          |", start.Output);
+            Assert.Equal(new[] { "nobody listens to PortConnected" }, start.After("phone PortConnected"));
+        }
+
+        [Fact]
+        public void TwentyNineBitBusReadsItsOwnProxiByte()
+        {
+            Assert.Contains("Detected RadioNav", new Start().With("bus 29").With("proxi 29=40").Run().Log);
+            Assert.Contains("Detected RadioXover", new Start().With("bus 29").Run().Log);
+        }
+
+        [Fact]
+        public void BoardWithoutGpioIsC1AndGetsNoDriveMe()
+        {
+            Start start = new Start().With("gpio").Run();
+
+            Assert.Contains("Detected <C1> board", start.Log);
+            Assert.DoesNotContain("|  DRIVE_ME by QUAVIRIX    $Revision: 06 $          |", start.Output);
+        }
+
+        [Fact]
+        public void PhoneConnectLoadsItsSettingsAndDisconnectRemovesThoseOfUnpairedPhones()
+        {
+            Start start = new Start();
+            Directory.CreateDirectory(Path.GetDirectoryName(start.SettingsFile("AA")));
+            File.WriteAllText(start.SettingsFile("112233AABB"), "<cUserSettingsValue><bPrivacyIsEnalbed>true</bPrivacyIsEnalbed></cUserSettingsValue>");
+            File.WriteAllText(start.SettingsFile("99"), "<cUserSettingsValue />");
+            start.Run("phone PortConnected", "phone PortConnected", "phone PortDisconnected");
+
+            string[] connected = start.After("phone PortConnected");
+            Assert.Contains("[can] STATUS_NCV2.PrivacySts 1", connected);
+            Assert.Contains("[menu] added Privacy \"Privacy\" voice \"disattiva privacy\"", connected);
+            // Privacy on: the connect screen still shows.
+            Assert.Contains("[display] layout 26: Anna Phone", connected);
+
+            string[] disconnected = start.After("phone PortDisconnected");
+            Assert.Contains("[menu] removed Privacy", disconnected);
+            Assert.Contains("[display] layout 25: ", disconnected);
+            Assert.False(File.Exists(start.SettingsFile("99")));
+            Assert.True(File.Exists(start.SettingsFile("112233AABB")));
+        }
+
+        [Fact]
+        public void KeyStateFollowsPowerAndKeyOnShowsThePhone()
+        {
+            Start start = new Start().With("key off").Run("phone Ring 3331234567 Giulia", "power keyon", "power keyoff", "phone DialComplete 3331234567 Giulia");
+
+            Assert.DoesNotContain(start.After("phone Ring 3331234567 Giulia"), l => l.StartsWith("[display]"));
+            Assert.Contains("[display] layout 26: Anna Phone", start.After("power keyon"));
+            Assert.DoesNotContain(start.After("phone DialComplete 3331234567 Giulia"), l => l.StartsWith("[display]"));
+        }
+
+        [Fact]
+        public void RadioNavPowerShowsThePhoneAndLooksForStoredDriveMeMessages()
+        {
+            Start start = new Start().Run("can STATUS_RMN.PowerSts 1", "wait 300", "can STATUS_RMN.PowerSts 2", "wait 5600");
+
+            Assert.DoesNotContain(start.After("wait 300"), l => l.StartsWith("[display]"));
+            Assert.Contains("[display] layout 26: Anna Phone", start.After("wait 5600"));
+            Assert.Contains("DriveMe:findDriveMeMessages()", start.Log);
+        }
+
+        [Fact]
+        public void ShuttingDownRemovesTheMenuAndClearsTheDisplay()
+        {
+            string[] lines = new Start().Run("phone PortConnected", "shell OnShuttingDown").After("shell OnShuttingDown");
+
+            Assert.Equal(new[] { "[menu] removed Privacy", "[display] layout 25: " }, lines);
+        }
+    }
+}
