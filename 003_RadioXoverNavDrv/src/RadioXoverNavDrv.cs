@@ -162,7 +162,7 @@ namespace RadioXoverNavDrv
 
                     // The home, work and mobile labels must be set before any call event, because
                     // FindPhoneBookEntry uses them to build the number type shown on the display.
-                    interceptCall.setTypeResources(oHmi.GetHMIResources("HMI_HOME"), oHmi.GetHMIResources("HMI_WORK"), oHmi.GetHMIResources("HMI_MOBILE")); // IMPORTANTE!!
+                    interceptCall.setTypeResources(oHmi.GetHMIResources("HMI_WORK"), oHmi.GetHMIResources("HMI_HOME"), oHmi.GetHMIResources("HMI_MOBILE")); // IMPORTANTE!!
 
                     // The display driver gets the localized "unknown" text here.
                     // MainApplication_UICultureChanged refreshes it through reloadUnknown.
@@ -804,11 +804,10 @@ namespace RadioXoverNavDrv
                     oDisplayDrv.Type2 = interceptCall.FindPhoneBookEntry(oDisplayDrv.Number2);
                     if (lastMessage.CompareTo(oDisplayDrv.InfoMessage2()) != 0) oDisplayDrv.needIncomingUpdate = true;
                 }
-                // This sends InfoMessage, the first call's text, even when the second slot was
-                // updated above.
+                // This sends the text of the slot updated above.
                 if (oDisplayDrv.needIncomingUpdate)
                 {
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(20, oDisplayDrv.InfoMessage());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(20, (oPhoneStatus.status == StatusPhone.SecondDial || oPhoneStatus.status == StatusPhone.CallWaiting) ? oDisplayDrv.InfoMessage2() : oDisplayDrv.InfoMessage());
                     oCTM2.sendRingSts(true); //Send Ring_Sts
                     oDisplayDrv.needIncomingUpdate = false;
                     Console.WriteLine("RXN:oPhone_Ring() Display: " + oDisplayDrv.InfoMessage());
