@@ -1,6 +1,7 @@
 // Stand-in for the car's speech service (Microsoft.Automotive.Speech): spoken text is printed; a
-// dialog speaks its interactions in turn on a thread of its own, and a question waits for the
-// user's answer, which the car delivers as the number of a rule of its grammar.
+// dialog, from Start to End, speaks its interactions in turn on a thread of its own as they are
+// queued, and a question waits for the user's answer, which the car delivers as the number of a
+// rule of its grammar.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -98,8 +99,8 @@ namespace Microsoft.Automotive.Speech
 
     public static class SpeechService
     {
-        static readonly object answers = new object();
-        static int? answer;
+        /// <summary>The dialog whose question is being asked.</summary>
+        internal static SpeechDialog Asking;
 
         public static event CultureChangedEventHandler Started;
 
@@ -123,23 +124,9 @@ namespace Microsoft.Automotive.Speech
         /// <summary>The car's side: the user answers the question being asked with one of its rules.</summary>
         public static void DeliverRecognition(int ruleId)
         {
-            lock (answers)
-            {
-                answer = ruleId;
-                Monitor.PulseAll(answers);
-            }
-        }
-
-        /// <summary>Waits for an answer while the dialog runs; null once it has ended.</summary>
-        internal static int? WaitForAnswer(Func<bool> running)
-        {
-            lock (answers)
-            {
-                answer = null;
-                while (answer == null && running())
-                    Monitor.Wait(answers, 100);
-                return answer;
-            }
+            SpeechDialog dialog = Asking;
+            if (dialog != null)
+                dialog.Answer(ruleId);
         }
     }
 
@@ -148,6 +135,7 @@ namespace Microsoft.Automotive.Speech
         readonly Queue<SpeechInteraction> queue = new Queue<SpeechInteraction>();
         bool running;
         int generation;
+        int? answer;
 
         public SpeechDialog(SpeechPriority priority) { }
 
@@ -175,6 +163,7 @@ namespace Microsoft.Automotive.Speech
             {
                 running = false;
                 queue.Clear();
+                Monitor.PulseAll(queue);
             }
         }
 
@@ -187,7 +176,32 @@ namespace Microsoft.Automotive.Speech
         public void Enqueue(SpeechInteraction interaction)
         {
             lock (queue)
+            {
                 queue.Enqueue(interaction);
+                Monitor.PulseAll(queue);
+            }
+        }
+
+        internal void Answer(int ruleId)
+        {
+            lock (queue)
+            {
+                answer = ruleId;
+                Monitor.PulseAll(queue);
+            }
+        }
+
+        /// <summary>Waits for the user's answer while the dialog runs; null once it has ended.</summary>
+        int? WaitForAnswer(int mine)
+        {
+            lock (queue)
+            {
+                answer = null;
+                SpeechService.Asking = this;
+                while (answer == null && Running(mine))
+                    Monitor.Wait(queue);
+                return answer;
+            }
         }
 
         bool Running(int mine)
@@ -203,13 +217,10 @@ namespace Microsoft.Automotive.Speech
                 SpeechInteraction interaction;
                 lock (queue)
                 {
+                    while (queue.Count == 0 && Running(mine))
+                        Monitor.Wait(queue);
                     if (!Running(mine))
                         return;
-                    if (queue.Count == 0)
-                    {
-                        running = false;
-                        return;
-                    }
                     interaction = queue.Dequeue();
                 }
                 Question question = interaction as Question;
@@ -220,7 +231,7 @@ namespace Microsoft.Automotive.Speech
                 else
                 {
                     Console.WriteLine("[speech] " + interaction.Text + " [" + string.Join(" | ", question.Grammars[0].Rules) + "]");
-                    int? ruleId = SpeechService.WaitForAnswer(() => Running(mine));
+                    int? ruleId = WaitForAnswer(mine);
                     if (ruleId == null)
                         return;
                     question.Grammars[0].Recognize(ruleId.Value);

@@ -53,7 +53,7 @@ namespace RadioXoverNav.Tests
                 start.After("phone CallConnected 0612345678 Luca"));
             Assert.Equal(new[] { "[display] layout 19: " }, start.After("shell oPhone_CallWaitingEnd"));
             // One call left (Call1Sts): the switch button does nothing.
-            Assert.DoesNotContain(start.After("wait 300"), l => l.StartsWith("[key]"));
+            Assert.DoesNotContain(start.Around("wait 300"), l => l.StartsWith("[key]"));
         }
 
         [Fact]
@@ -64,10 +64,10 @@ namespace RadioXoverNav.Tests
                 "phone HangUpComplete", "can STATUS_RMN.RemoteCommandCode 16", "wait 301",
                 "shell oPhone_CallStateChange 8", "can STATUS_NCV.Call1Sts 0", "can STATUS_NCV.Call2Sts 0", "phone HangUpComplete 1", "phone Ring 555 Ada");
 
-            Assert.Equal(new[] { "[can] STATUS_NCV2.RingSts 0", "[display] layout 17: ", "[display] layout 28: Luca | Studio" }, start.After("wait 300"));
+            Assert.Equal(new[] { "[can] STATUS_NCV2.RingSts 0", "[display] layout 17: ", "[display] layout 28: Luca | Studio" }, start.Around("wait 300"));
             // One party left while the other call is still up: the call goes on.
             Assert.Contains("[display] layout 27: ", start.After("phone HangUpComplete"));
-            Assert.Contains("[key] 0x6B down", start.After("wait 301"));
+            Assert.Contains("[key] 0x6B down", start.Around("wait 301"));
             Assert.Equal(new[] { "[display] layout 17: ", "[display] layout 28: Luca | Studio" }, start.After("shell oPhone_CallStateChange 8"));
             Assert.Contains("[display] layout 27: ", start.After("phone HangUpComplete 1"));
             // Idle: a new call rings.
@@ -87,19 +87,19 @@ namespace RadioXoverNav.Tests
 
             string[] tel = { "[key] 0x87 down", "[key] 0x87 up" };
             string[] mute = { "[key] 0x2E down", "[key] 0x2E up" };
-            Assert.Equal(tel, start.After("wait 200"));
-            Assert.Equal(tel, start.After("wait 201"));
-            Assert.Equal(tel, start.After("wait 202"));
-            string[] held = start.After("wait 2000");
+            Assert.Equal(tel, start.Around("wait 200"));
+            Assert.Equal(tel, start.Around("wait 201"));
+            Assert.Equal(tel, start.Around("wait 202"));
+            string[] held = start.Around("wait 2000");
             Assert.Equal(15, held.Count(l => l == "[key] 0x87 down"));
             Assert.Equal("[key] 0x87 up", held.Last());
             Assert.Contains("[display] layout 19: ", held);
-            Assert.Equal(mute, start.After("wait 203"));
-            Assert.Equal(mute, start.After("wait 204"));
-            Assert.Equal(mute, start.After("wait 205"));
-            Assert.Empty(start.After("wait 206"));
-            Assert.Equal(new[] { "[key] 0x6B down", "[key] 0x6B up", "[display] layout 28: Giulia | Sconosciuto" }, start.After("wait 207"));
-            Assert.Equal(tel.Concat(new[] { "[display] layout 28: Giulia | Luca" }), start.After("wait 208"));
+            Assert.Equal(mute, start.Around("wait 203"));
+            Assert.Equal(mute, start.Around("wait 204"));
+            Assert.Equal(mute, start.Around("wait 205"));
+            Assert.Empty(start.Around("wait 206"));
+            Assert.Equal(new[] { "[key] 0x6B down", "[key] 0x6B up", "[display] layout 28: Giulia | Sconosciuto" }, start.Around("wait 207"));
+            Assert.Equal(tel.Concat(new[] { "[display] layout 28: Giulia | Luca" }), start.Around("wait 208"));
         }
 
         [Fact]

@@ -82,8 +82,8 @@ namespace RadioXoverNav.Tests
         {
             Start start = new Start().Run("can STATUS_RMN.PowerSts 1", "wait 300", "can STATUS_RMN.PowerSts 2", "wait 5600");
 
-            Assert.DoesNotContain(start.After("wait 300"), l => l.StartsWith("[display]"));
-            Assert.Contains("[display] layout 26: Anna Phone", start.After("wait 5600"));
+            Assert.DoesNotContain(start.Around("wait 300"), l => l.StartsWith("[display]"));
+            Assert.Contains("[display] layout 26: Anna Phone", start.Around("wait 5600"));
             Assert.Contains("DriveMe:findDriveMeMessages()", start.Log);
         }
 

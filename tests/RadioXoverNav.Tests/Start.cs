@@ -49,13 +49,17 @@ namespace RadioXoverNav.Tests
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process process = Process.Start(info))
             {
+                var output = process.StandardOutput.ReadToEndAsync();
                 var log = process.StandardError.ReadToEndAsync();
                 foreach (string command in commands)
                     process.StandardInput.WriteLine(command);
                 process.StandardInput.Close();
-                Output = process.StandardOutput.ReadToEnd().Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
-                Assert.True(process.WaitForExit(60000));
+                bool exited = process.WaitForExit(60000);
+                if (!exited)
+                    process.Kill();
+                Output = output.Result.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
                 Log = log.Result;
+                Assert.True(exited, "the start did not end:\n" + output.Result);
             }
             return this;
         }
@@ -66,6 +70,19 @@ namespace RadioXoverNav.Tests
             int at = Array.IndexOf(Output, "> " + command);
             Assert.True(at >= 0, "no command " + command + " in:\n" + string.Join("\n", Output));
             return Output.Skip(at + 1).TakeWhile(l => !l.StartsWith("> ")).Where(l => l.Length > 0).ToArray();
+        }
+
+        /// <summary>
+        /// What the car's threads printed for the command before this one (a wait, most often):
+        /// the lines after both, less the bus's echo of a typed CAN write.
+        /// </summary>
+        internal string[] Around(string command)
+        {
+            int at = Array.IndexOf(Output, "> " + command);
+            Assert.True(at > 0, "no command " + command + " in:\n" + string.Join("\n", Output));
+            string previous = Output.Take(at).Last(l => l.StartsWith("> "));
+            string echo = previous.StartsWith("> can ") ? "[can] " + previous.Substring(6) : null;
+            return After(previous.Substring(2)).Where(l => l != echo).Concat(After(command)).ToArray();
         }
 
         internal string SettingsFile(string address)
