@@ -377,13 +377,15 @@ namespace RadioXoverNavDrv
         {
           MainMenu.Current.SetupMenu.MenuItems.Remove(mi);
         }
-        // The click handler is attached only once. Re-adding the same item would otherwise fire
-        // privacyItem_Click several times per click.
+        // The click handler is attached once to each item: re-adding the same item would
+        // otherwise fire privacyItem_Click several times per click, and a reloaded panel's item
+        // would not fire it at all.
         if (hndlPrivacyMenuItem == null)
         {
           hndlPrivacyMenuItem = new MenuItemEventHandler(privacyItem_Click);
-          privacyItem.Click += hndlPrivacyMenuItem;
         }
+        privacyItem.Click -= hndlPrivacyMenuItem;
+        privacyItem.Click += hndlPrivacyMenuItem;
         // Add the menu
         MainMenu.Current.SetupMenu.MenuItems.Add(privacyItem);
       }

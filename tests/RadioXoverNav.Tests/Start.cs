@@ -80,9 +80,9 @@ namespace RadioXoverNav.Tests
         {
             int at = Array.IndexOf(Output, "> " + command);
             Assert.True(at > 0, "no command " + command + " in:\n" + string.Join("\n", Output));
-            string previous = Output.Take(at).Last(l => l.StartsWith("> "));
-            string echo = previous.StartsWith("> can ") ? "[can] " + previous.Substring(6) : null;
-            return After(previous.Substring(2)).Where(l => l != echo).Concat(After(command)).ToArray();
+            int previous = Array.FindLastIndex(Output, at - 1, l => l.StartsWith("> "));
+            string echo = Output[previous].StartsWith("> can ") ? "[can] " + Output[previous].Substring(6) : null;
+            return Output.Skip(previous + 1).Take(at - previous - 1).Where(l => l.Length > 0 && l != echo).Concat(After(command)).ToArray();
         }
 
         internal string SettingsFile(string address)
