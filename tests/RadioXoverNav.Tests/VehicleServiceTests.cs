@@ -143,7 +143,7 @@ namespace RadioXoverNav.Tests
         }
 
         [Fact]
-        public void UnsubscribingStopsDeliveriesAndSubscribingResumesThem()
+        public void UnsubscribingStopsDeliveriesSubscribingResumesThemAndCloseEndsThem()
         {
             Open("bus 11");
             Signal minute = Map11BIT.BCAN.TIMEandDATE_NQS.Minute2Signal;
@@ -162,6 +162,11 @@ namespace RadioXoverNav.Tests
             WaitFor(() => Copy(seen).Length == 2);
             Write(bus11, minute, 3);
             WaitFor(() => Copy(seen).Length == 3);
+            Assert.Equal(new[] { 1, 2, 3 }, Copy(seen));
+
+            vehicle.Close();
+            Write(bus11, minute, 4);
+            Thread.Sleep(200);
             Assert.Equal(new[] { 1, 2, 3 }, Copy(seen));
         }
     }
