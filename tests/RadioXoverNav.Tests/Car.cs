@@ -7,6 +7,17 @@ using Xunit;
 
 namespace RadioXoverNav.Tests
 {
+    /// <summary>Every test runs in this collection, one at a time; its fixture removes the tests' folder at the end.</summary>
+    [CollectionDefinition("Car")]
+    public class CarCollection : ICollectionFixture<CarCollection>, IDisposable
+    {
+        public void Dispose()
+        {
+            if (Directory.Exists(Car.Folder))
+                Directory.Delete(Car.Folder, true);
+        }
+    }
+
     /// <summary>Writes the stand-ins' text file for one test and points AUTOMOTIVE_CAR_FILE at it.</summary>
     internal static class Car
     {

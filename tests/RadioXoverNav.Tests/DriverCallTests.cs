@@ -4,6 +4,7 @@ using Xunit;
 
 namespace RadioXoverNav.Tests
 {
+    [Collection("Car")]
     public class DriverCallTests
     {
         [Fact]

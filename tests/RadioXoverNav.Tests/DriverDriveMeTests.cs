@@ -6,6 +6,7 @@ using Xunit;
 
 namespace RadioXoverNav.Tests
 {
+    [Collection("Car")]
     public class DriverDriveMeTests
     {
         const string Destination = "Via Roma 12 Milano Centro";

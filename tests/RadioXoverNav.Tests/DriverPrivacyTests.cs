@@ -5,6 +5,7 @@ using Xunit;
 
 namespace RadioXoverNav.Tests
 {
+    [Collection("Car")]
     public class DriverPrivacyTests
     {
         static object RegistryPrivacy()

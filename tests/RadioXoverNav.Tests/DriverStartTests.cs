@@ -3,6 +3,7 @@ using Xunit;
 
 namespace RadioXoverNav.Tests
 {
+    [Collection("Car")]
     public class DriverStartTests
     {
         [Fact]

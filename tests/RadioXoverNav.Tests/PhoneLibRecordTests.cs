@@ -4,6 +4,7 @@ using Xunit;
 
 namespace RadioXoverNav.Tests
 {
+    [Collection("Car")]
     public class PhoneLibRecordTests
     {
         static byte[] Device(ulong address, uint profileCount, int records = 1)

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace RadioXoverNav.Tests
 {
+    [Collection("Car")]
     public class PhoneLibTests
     {
         const BtServiceClassUUID Gateway = BtServiceClassUUID.HandsfreeAudioGatewayServiceClassID_UUID16;

@@ -14,7 +14,7 @@ namespace RadioXoverNav.Tests
     {
         static readonly string Built = Path.GetDirectoryName(typeof(Start).Assembly.Location) + Path.DirectorySeparatorChar;
 
-        internal readonly string Folder = Path.Combine(Path.GetTempPath(), "rxn-start-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        internal readonly string Folder = global::RadioXoverNav.Tests.Car.Folder + "start-" + Guid.NewGuid().ToString("N") + Path.DirectorySeparatorChar;
         internal string[] Car = File.ReadAllLines(Built + "car.txt");
         internal string[] Output = new string[0];
         internal string Log = string.Empty;

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace RadioXoverNav.Tests
 {
+    [Collection("Car")]
     public class VehicleServiceTests : IDisposable
     {
         VehicleInterface vehicle;
