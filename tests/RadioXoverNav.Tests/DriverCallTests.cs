@@ -107,8 +107,7 @@ namespace RadioXoverNav.Tests
         public void CanStatusFollowsTheShellAndThePhonesPrivacy()
         {
             Start start = new Start();
-            Directory.CreateDirectory(Path.GetDirectoryName(start.SettingsFile("AA")));
-            File.WriteAllText(start.SettingsFile("112233AABB"), "<cUserSettingsValue><bPrivacyIsEnalbed>true</bPrivacyIsEnalbed></cUserSettingsValue>");
+            start.Saved("112233AABB");
             start.Run("shell SendCanStatus 1", "shell SendCanStatus 2", "shell SendCanStatus 0", "shell SendCanStatus 7",
                 "phone PortConnected", "can STATUS_NCV2.PrivacySts 0", "shell SendCanStatus 2");
 

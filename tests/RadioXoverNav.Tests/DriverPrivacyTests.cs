@@ -80,8 +80,7 @@ namespace RadioXoverNav.Tests
         public void PrivacyOnHidesCallsButNotConnectAndDisconnect()
         {
             Start start = new Start();
-            Directory.CreateDirectory(Path.GetDirectoryName(start.SettingsFile("AA")));
-            File.WriteAllText(start.SettingsFile("112233AABB"), "<cUserSettingsValue><bPrivacyIsEnalbed>true</bPrivacyIsEnalbed></cUserSettingsValue>");
+            start.Saved("112233AABB");
             start.Run("phone PortConnected", "phone Ring 3331234567 Giulia", "phone PortDisconnected", "can STATUS_NCV2.PrivacySts 1", "phone PortConnected 1");
 
             Assert.Contains("[display] layout 26: Anna Phone", start.After("phone PortConnected"));
@@ -93,8 +92,7 @@ namespace RadioXoverNav.Tests
         public void ReconnectingLoadsThePhonesSavedSetting()
         {
             Start start = new Start();
-            Directory.CreateDirectory(Path.GetDirectoryName(start.SettingsFile("AA")));
-            File.WriteAllText(start.SettingsFile("112233AABB"), "<cUserSettingsValue><bPrivacyIsEnalbed>true</bPrivacyIsEnalbed></cUserSettingsValue>");
+            start.Saved("112233AABB");
             start.Run("phone PortDisconnected", "phone PortConnected");
             Assert.Contains("[can] STATUS_NCV2.PrivacySts 1", start.After("phone PortConnected"));
             Assert.Equal(1, RegistryPrivacy());

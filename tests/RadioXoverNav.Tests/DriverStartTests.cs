@@ -50,9 +50,8 @@ namespace RadioXoverNav.Tests
         public void PhoneConnectLoadsItsSettingsAndDisconnectRemovesThoseOfUnpairedPhones()
         {
             Start start = new Start();
-            Directory.CreateDirectory(Path.GetDirectoryName(start.SettingsFile("AA")));
-            File.WriteAllText(start.SettingsFile("112233AABB"), "<cUserSettingsValue><bPrivacyIsEnalbed>true</bPrivacyIsEnalbed></cUserSettingsValue>");
-            File.WriteAllText(start.SettingsFile("99"), "<cUserSettingsValue />");
+            start.Saved("112233AABB");
+            start.Saved("99", "<cUserSettingsValue />");
             start.Run("phone PortConnected", "phone PortConnected", "phone PortDisconnected");
 
             string[] connected = start.After("phone PortConnected");

@@ -85,6 +85,14 @@ namespace RadioXoverNav.Tests
             return Output.Skip(previous + 1).Take(at - previous - 1).Where(l => l.Length > 0 && l != echo).Concat(After(command)).ToArray();
         }
 
+        /// <summary>Saves a phone's settings file as the driver would have left it.</summary>
+        internal Start Saved(string address, string settings = "<cUserSettingsValue><bPrivacyIsEnalbed>true</bPrivacyIsEnalbed></cUserSettingsValue>")
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile(address)));
+            File.WriteAllText(SettingsFile(address), settings);
+            return this;
+        }
+
         internal string SettingsFile(string address)
         {
             return Folder + "RXN_userSettings" + Path.DirectorySeparatorChar + address + ".xml";
