@@ -11,7 +11,6 @@
 #define ERROR_NOT_FOUND 1168
 
 #define DEVICE_RECORD 544      /* the size the caller allots for each device */
-#define DEVICE_STEP 542        /* where FromBuffer reads the next device */
 #define PROFILE_RECORD 16
 
 struct query {
@@ -73,7 +72,7 @@ static void match_device(const char *rest, void *ctx)
     if ((q->only_active && !active) || (q->profile && profile_count(address, q->profile) == 0))
         return;
     if (q->buffer) {
-        uint8_t *record = q->buffer + q->count * DEVICE_STEP;
+        uint8_t *record = q->buffer + q->count * DEVICE_RECORD;
         uint16_t time[8] = { (uint16_t)year, (uint16_t)month, 0, (uint16_t)day,
                              (uint16_t)hour, (uint16_t)minute, (uint16_t)second, 0 };
         uint16_t name[248] = { 0 };

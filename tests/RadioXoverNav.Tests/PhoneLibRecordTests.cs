@@ -43,6 +43,16 @@ namespace RadioXoverNav.Tests
         }
 
         [Fact]
+        public void EachDeviceIsReadFromItsOwnRecord()
+        {
+            byte[] buffer = Device(0xAB, 1, records: 2);
+            Device(0xCD, 3).CopyTo(buffer, PairDeviceInfo.BASESIZE);
+            PairDeviceInfo[] devices = PairDeviceInfo.FromBuffer(buffer);
+            Assert.Equal(new[] { 0xABul, 0xCDul }, Array.ConvertAll(devices, d => d.BtAddr));
+            Assert.Equal(new[] { 1u, 3u }, Array.ConvertAll(devices, d => d.ProfileCount));
+        }
+
+        [Fact]
         public void AnyProfilesAreDroppedAndUnknownNumbersDecodeToInvalid()
         {
             ProfileInfo[] profiles = ProfileInfo.FromBuffer(Profiles(0x111F, 0, 0x4242));

@@ -186,8 +186,8 @@ namespace QUAVIRIX.PhoneLib.BTPair
                 Buffer.BlockCopy(buffer, j, device[i].m_arbLinkKey, 0, sizeof(byte)*16); j += sizeof(byte) * BTPAIRAPI_LINK_KEY_LEN ; //BTPAIRAPI_LINK_KEY_LEN
 
                 // The count sits 2 bytes past the key, after padding, and 2 more padding bytes
-                // follow, so the step is 6 and the record ends on an 8-byte boundary.
-                Buffer.BlockCopy(buffer, j + 2, uint4, 0, 4); device[i].m_dwProfileCount = uint4[0]; j += 6; //align fully on 8bytpe border
+                // follow, so the step is 8 and the record ends on an 8-byte boundary.
+                Buffer.BlockCopy(buffer, j + 2, uint4, 0, 4); device[i].m_dwProfileCount = uint4[0]; j += 8; //align fully on 8bytpe border
             }
 
             // Two passes are needed because the result array must be sized to the count of
