@@ -722,9 +722,9 @@ namespace RadioXoverNavDrv
         if (option.Length > 14)
         {
             string[] splitList = option.Split(' ');
-            // The loop stops as soon as the first line passes 14 characters. Each appended word
-            // adds a trailing space, so s[0] can end at up to 15 characters.
-            for (int i = 0; ((s[0].Length <= 14) && (i < splitList.Length)); i++)
+            // Each appended word adds a trailing space, so s[0] can end at up to 15 characters;
+            // the loop goes on until a word that does not fit moves the rest to the second line.
+            for (int i = 0; i < splitList.Length; i++)
             {
                 if (s[0].Length + splitList[i].Length <= 14)
                 {

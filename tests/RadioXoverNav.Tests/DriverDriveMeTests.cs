@@ -96,10 +96,14 @@ namespace RadioXoverNav.Tests
         [Fact]
         public void WithoutANumberOrAPhoneOnlyNavigationIsOffered()
         {
-            Start start = new Start().Run("phone PortConnected", "can STATUS_RMN.PowerSts 2", Sms(2, "", Destination), "wait 500", "say 100", "wait 300");
+            // A first line of exactly 14 characters keeps the words after it on the second line.
+            const string square = "Piazza Duomo 1 Milano";
+            Start start = new Start().Run("phone PortConnected", "can STATUS_RMN.PowerSts 2", Sms(2, "", square), "wait 500", "say 100", "wait 300",
+                Sms(3, "3331234567", square), "wait 501");
 
-            Assert.Contains("[message] OBN_HMI_101_HIGH: Via Roma 12  | Milano Centro  | Avviare la navigazione?", start.Around("wait 500"));
-            Assert.Contains("[driveme] lat 9190347 lon 45464211 use 1 info \"" + Destination + "\" language 0", start.Around("wait 300"));
+            Assert.Contains("[message] OBN_HMI_101_HIGH: Piazza Duomo 1  | Milano  | Avviare la navigazione?", start.Around("wait 500"));
+            Assert.Contains("[driveme] lat 9190347 lon 45464211 use 1 info \"" + square + "\" language 0", start.Around("wait 300"));
+            Assert.Contains("[message] NAV_DRI_G_01_HIGH: Piazza Duomo 1  | Milano  | > Naviga |   Chiama", start.Around("wait 501"));
 
             start = new Start().Run("can STATUS_RMN.PowerSts 2", Full, "wait 500", "say 101", "wait 300");
             Assert.Contains("[message] OBN_HMI_101_HIGH: Via Roma 12  | Milano Centro  | Avviare la navigazione?", start.Around("wait 500"));
