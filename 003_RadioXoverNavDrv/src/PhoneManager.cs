@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 
 namespace RadioXoverNavDrv
@@ -16,7 +17,7 @@ namespace RadioXoverNavDrv
         private static extern int HFPAnswer(IntPtr hPhone);
 
         [DllImport("HFPApi.dll")]
-        private static extern int HFPGetCallerID(IntPtr hPhone, ref string wszNumber, ref uint pcch);
+        private static extern int HFPGetCallerID(IntPtr hPhone, StringBuilder wszNumber, ref uint pcch);
 
         [DllImport("HFPApi.dll")]
         private static extern int HFPFindPhoneBookEntry(IntPtr hPhone, string pwzNumber, ref uint pdwIndex, ref uint pdwLocType);
@@ -85,20 +86,20 @@ namespace RadioXoverNavDrv
             PressKeyRoutine((byte) keyC);
         }
 
-        private void LongPressKeyThreaded()
+        private void LongPressKeyThreaded(object vkey)
         {
-            LongPressKeyRoutine((byte) key);
+            LongPressKeyRoutine((byte)(VirtualKey) vkey);
         }
 
         /// <summary>
-        /// key is shared through a field, so a second call before the thread reads it can change
-        /// which key is held. Returns at once; the press keeps running on its own thread.
+        /// Each thread is handed its own key, so a second call cannot change which key the first
+        /// holds. Returns at once; the press keeps running on its own thread.
         /// </summary>
         public void LongPressKey(VirtualKey vkey)
         {
             key = vkey;
             Thread longPressThread = new Thread(LongPressKeyThreaded);
-            longPressThread.Start();
+            longPressThread.Start(vkey);
         }
 
         /// <summary>
@@ -144,28 +145,28 @@ namespace RadioXoverNavDrv
         public int GetCallerID()
         {
             
-            string num = string.Empty;
-            uint numcount=0;
+            StringBuilder num = new StringBuilder(64);
+            uint numcount = (uint)num.Capacity;
 			
             nphone = GetPhone(HFP_PHONETYPE_BLUETOOTH);
-            int ret = HFPGetCallerID(nphone, ref num, ref numcount);
+            int ret = HFPGetCallerID(nphone, num, ref numcount);
             
             return ret;
         }
 
         /// <summary>
-        /// The HFP return code is dropped, so on failure this returns the empty string it started
+        /// The HFP return code is dropped, so on failure this returns the empty buffer it started
         /// with.
         /// </summary>
         public string GetPhoneNumber()
         {
-            string num = string.Empty;
-            uint numcount = 0;
+            StringBuilder num = new StringBuilder(64);
+            uint numcount = (uint)num.Capacity;
 
             nphone = GetPhone(HFP_PHONETYPE_BLUETOOTH);
-            HFPGetCallerID(nphone, ref num, ref numcount);
+            HFPGetCallerID(nphone, num, ref numcount);
 
-            return num;
+            return num.ToString();
         }
 
         

@@ -247,13 +247,13 @@ namespace RadioXoverNavDrv
         /// </summary>
         public string ConnectedInfo(int[] calls, int ring)
         {
-            // This local hides the InfoCall field, but InfoCall1 and InfoCall2 still update the
-            // field.
+            // This local hides the InfoCall field, but InfoCallDsy and InfoCall1 still update the
+            // field; each builds it anew, so asking again gives the same lines.
             String InfoCall = "";
 
             if ((calls[0] == 1 && ring == 1) || calls[1] == 1)
             {
-                InfoCall = InfoCall2(); //info2
+                InfoCall = InfoCallDsy(); //info1 + info2
             }
             else if (ring == 1)
             {

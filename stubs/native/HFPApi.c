@@ -1,5 +1,6 @@
 /* Stand-in for the car's hands-free phone stack (HFPApi.dll): the phone book comes from the
- * "contact" lines of the car's text file and the phone's caps from its "caps" line. */
+ * "contact" lines of the car's text file, the phone's caps from its "caps" line and the caller ID
+ * from its "caller" line. */
 #include "carfile.h"
 
 #include <stdio.h>
@@ -9,6 +10,7 @@
 #define E_NOTFOUND ((int32_t)0x80070490)
 #define E_INVALIDARG ((int32_t)0x80070057)
 #define E_FAIL ((int32_t)0x80004005)
+#define E_INSUFFICIENT_BUFFER ((int32_t)0x8007007A)
 
 #define PHONE_BLUETOOTH 1
 #define PHONE_GSM_MODULE 2
@@ -95,11 +97,26 @@ int32_t HFPGetPhoneCaps(void *hPhone, int32_t *pPhoneCaps)
     return c.read == 8 ? S_OK : E_FAIL;
 }
 
-/* The stand-in phone offers no caller ID of its own: callers learn it from the phone's events. */
-int32_t HFPGetCallerID(void *hPhone, char **wszNumber, uint32_t *pcch)
+static void read_caller(const char *rest, void *ctx)
 {
-    if (!hPhone || !pcch)
+    sscanf(rest, "%63s", (char *)ctx);
+}
+
+/* The caller ID of the call in progress is the car file's "caller" line: copied with its
+ * terminator into a buffer of *pcch characters, *pcch then holding its length. */
+int32_t HFPGetCallerID(void *hPhone, char *wszNumber, uint32_t *pcch)
+{
+    char number[64] = "";
+    size_t length;
+    if (!hPhone || !wszNumber || !pcch)
         return E_INVALIDARG;
-    *pcch = 0;
-    return E_NOTFOUND;
+    car_each("caller", read_caller, number);
+    length = strlen(number);
+    if (length == 0)
+        return E_NOTFOUND;
+    if (length >= *pcch)
+        return E_INSUFFICIENT_BUFFER;
+    memcpy(wszNumber, number, length + 1);
+    *pcch = (uint32_t)length;
+    return S_OK;
 }

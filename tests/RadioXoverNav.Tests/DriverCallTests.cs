@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using RadioXoverNavDrv;
 using Xunit;
 
 namespace RadioXoverNav.Tests
@@ -55,6 +56,17 @@ namespace RadioXoverNav.Tests
             Assert.Equal(new[] { "[display] layout 19: " }, start.After("shell oPhone_CallWaitingEnd"));
             // One call left (Call1Sts): the switch button does nothing.
             Assert.DoesNotContain(start.Around("wait 300"), l => l.StartsWith("[key]"));
+        }
+
+        [Fact]
+        public void TheStackHandsTheCallersNumberBackAndBothCallersShowOnce()
+        {
+            Car.Holds("caller 3331234567");
+            Assert.Equal("3331234567", new PhoneManager().GetPhoneNumber());
+
+            cDisplayDrv display = new cDisplayDrv(true, "Sconosciuto") { Caller = "Giulia", Number2 = "0612345678" };
+            display.ConnectedInfo(new[] { 1, 1 }, 0);
+            Assert.Equal("Giulia\n0612345678", display.ConnectedInfo(new[] { 1, 1 }, 0));
         }
 
         [Fact]
