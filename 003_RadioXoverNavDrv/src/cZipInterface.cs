@@ -9,13 +9,15 @@ namespace RadioXoverNavDrv
     {
         /// <summary>
         /// Returns the stream placed on the entry whose name matches exactly (case-sensitive); the
-        /// caller reads that entry and must close it. A missing entry or any error gives null.
+        /// caller reads that entry and must close it. A missing entry or any error closes the
+        /// archive and gives null.
         /// </summary>
         public static Stream GetStreamFromZipArchive(string srtArchiveFile, string strFile, string strPwd = null)
         {
+            ZipInputStream zipOut = null;
             try
             {
-                ZipInputStream zipOut = new ZipInputStream(File.OpenRead(srtArchiveFile));
+                zipOut = new ZipInputStream(File.OpenRead(srtArchiveFile));
                 // The password must be set before the first GetNextEntry so encrypted entries can
                 // be read.
                 zipOut.Password = strPwd;
@@ -30,9 +32,12 @@ namespace RadioXoverNavDrv
                         return zipOut;
                     }
                 }
+                zipOut.Close();
             }
             catch (Exception exception)
             {
+                if (zipOut != null)
+                    zipOut.Close();
                 Logger.WriteLine(LogZone.Error, "SMS_R:cZipInterface:GetStreamFromZipArchive()  Exception: " + exception.ToString());
                 return null;
             }
@@ -42,13 +47,14 @@ namespace RadioXoverNavDrv
 
         /// <summary>
         /// Overwrites the archive with a single entry holding all of inStream, copied from its
-        /// current position in 512-byte blocks; errors are only logged.
+        /// current position in 512-byte blocks; errors close the archive and are only logged.
         /// </summary>
         public static void WriteStreamToZipAchive(string srtArchiveFile, string strFileName, string strPwd, Stream inStream)
         {
+            ZipOutputStream zipIn = null;
             try
             {
-                ZipOutputStream zipIn = new ZipOutputStream(File.Create(srtArchiveFile));
+                zipIn = new ZipOutputStream(File.Create(srtArchiveFile));
                 zipIn.Password = strPwd;
                 ZipEntry entryIn = new ZipEntry(strFileName);
                 zipIn.PutNextEntry(entryIn);
@@ -66,6 +72,8 @@ namespace RadioXoverNavDrv
             }
             catch (Exception exception)
             {
+                if (zipIn != null)
+                    zipIn.Close();
                 Logger.WriteLine(LogZone.Error, "SMS_R:cZipInterface:WriteStreamToZipAchive()  Exception: " + exception.ToString());
             }
         }

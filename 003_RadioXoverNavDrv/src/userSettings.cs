@@ -91,6 +91,10 @@ namespace RadioXoverNavDrv
             }
             catch (System.Exception e)
             {
+                if (testFileStream != null)
+                {
+                    testFileStream.Close();
+                }
                 Logger.WriteLine(LogZone.Info, "RXN:cUserSettings:loadUserSettings() Exception: " + e.Message);
                 return false;
             }
@@ -110,7 +114,7 @@ namespace RadioXoverNavDrv
             Stream testFileStream = null;
 
             // FileMode.Create truncates an existing file before serializing. Exceptions are not
-            // caught here and pass to the caller.
+            // caught here and pass to the caller, once the file is closed.
             testFileStream = testFileStream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
             if (!testFileStream.CanWrite)
             {
@@ -119,8 +123,14 @@ namespace RadioXoverNavDrv
                 return;
             }
 
-            serializer.Serialize(testFileStream, oSettingsValue);
-            testFileStream.Close();
+            try
+            {
+                serializer.Serialize(testFileStream, oSettingsValue);
+            }
+            finally
+            {
+                testFileStream.Close();
+            }
         }
 
         /// <summary>

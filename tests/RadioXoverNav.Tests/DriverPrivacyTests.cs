@@ -100,6 +100,11 @@ namespace RadioXoverNav.Tests
             start = new Start().Run("can STATUS_NCV2.PrivacySts 1", "phone PortConnected");
             Assert.Contains("[can] STATUS_NCV2.PrivacySts 0", start.After("phone PortConnected"));
             Assert.Equal(0, RegistryPrivacy());
+
+            // An unreadable file leaves privacy off, and the next change is saved over it.
+            start = new Start().Saved("112233AABB", "<cUserSettingsValue><bPrivacy").Run("phone PortConnected", "menu Privacy voice");
+            Assert.Contains("[menu] added Privacy \"Privacy\" voice \"attiva privacy\"", start.After("phone PortConnected"));
+            Assert.True(SavedPrivacy(start));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.IO;
+using RadioXoverNavDrv;
 using Xunit;
 
 namespace RadioXoverNav.Tests
@@ -18,6 +19,19 @@ namespace RadioXoverNav.Tests
             Assert.DoesNotContain("ERROR loading", start.Log);
             Assert.Contains("|  DRIVE_ME by QUAVIRIX    $Revision: 06 $          |", start.Output);
             Assert.Contains("[display] layout 26: Anna Phone", start.After("phone PortConnected"));
+        }
+
+        [Fact]
+        public void ADamagedArchiveIsClosedAgainAndCanBeReplaced()
+        {
+            string zip = Car.Folder + "res.zip";
+            Directory.CreateDirectory(Car.Folder);
+            File.WriteAllText(zip, "not an archive");
+            Assert.Null(cZipInterface.GetStreamFromZipArchive(zip, "it-IT.mainPanel.xml"));
+
+            cZipInterface.WriteStreamToZipAchive(zip, "it-IT.mainPanel.xml", null, new MemoryStream(new byte[] { 2 }));
+            using (Stream entry = cZipInterface.GetStreamFromZipArchive(zip, "it-IT.mainPanel.xml"))
+                Assert.Equal(2, entry.ReadByte());
         }
 
         [Fact]
