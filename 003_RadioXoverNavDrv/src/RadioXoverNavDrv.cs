@@ -384,14 +384,15 @@ namespace RadioXoverNavDrv
                     //Notify SMS reader application that volume has been raised
                     try
                     {
-                        // The queue is opened per key press. It is named so the separate SMS
-                        // reader can read the one-byte command: 1 means volume up, 0 means volume
-                        // down.
+                        // The queue is opened and closed per key press. It is named so the separate
+                        // SMS reader can read the one-byte command: 1 means volume up, 0 means
+                        // volume down.
                         MsgQueue queue = new MsgQueue(@"SmsReaderCmdMsgQueue", 25, 1, false);
                         byte[] message = { 1 };
                         // The write waits at most one second. If it fails it is logged and the key
                         // press is otherwise lost.
                         queue.Write(message, 1, new TimeSpan(0, 0, 1), 0);
+                        queue.Close();
                     }
                     catch (System.Exception ex)
                     {
@@ -406,6 +407,7 @@ namespace RadioXoverNavDrv
                         MsgQueue queue = new MsgQueue(@"SmsReaderCmdMsgQueue", 25, 1, false);
                         byte[] message = { 0 };
                         queue.Write(message, 1, new TimeSpan(0, 0, 1), 0);
+                        queue.Close();
                     }
                     catch (System.Exception ex)
                     {
@@ -500,7 +502,7 @@ namespace RadioXoverNavDrv
                 //Truncate strings
                 if (((evt.option2.Length + evt.option1.Length)) > 64)
                 {
-                    evt.option2 = evt.option2.Substring(0, 63 - evt.option1.Length);
+                    evt.option2 = evt.option2.Substring(0, Math.Max(0, 63 - evt.option1.Length));
                 }
 
                 //Check if last message is not the same received just now

@@ -524,6 +524,8 @@ namespace RadioXoverNavDrv
       {
         T3.Stop();
       }
+      // Time is up for the navigation-only prompt: it ends as a question left unanswered does.
+      RequestQ_Ended(sender, null);
     }
     //****************************************************************************//
     private void playSleep()
@@ -535,9 +537,10 @@ namespace RadioXoverNavDrv
     //****************************************************************************//
     public void saySentence(string sentence)
     {
-        // alreadySent is cleared for each new message. A fresh dialog is created here, so the
-        // dialog object in use changes with every sentence.
+        // alreadySent is cleared for each new message. The dialog in use is ended and a fresh
+        // one created here, so the dialog object in use changes with every sentence.
         alreadySent = false;
+        dialog.End();
         dialog = new Microsoft.Automotive.Speech.SpeechDialog(SpeechPriority.Status);
         dialog.ClearQueue();
         Announcer ann = new Announcer((string)speechPanel.Resources["DriveMeNotif"] + sentence);
@@ -742,8 +745,8 @@ namespace RadioXoverNavDrv
             }
             // A single word longer than 14 characters lands whole in s[1]. Its head is moved to
             // fill what is left of the first line. If s[0] already holds 14 or more characters,
-            // tagli is zero or below and nothing moves.
-            if (s[1].Length > 14)
+            // tagli is zero or below and nothing moves. Shorter words stay whole.
+            if (s[1].IndexOf(' ') > 14)
             {
                 int tagli = 14 - s[0].Length;
                 if (tagli > 0)

@@ -47,6 +47,9 @@ namespace Microsoft.Automotive.InterprocessCommunication
         {
             Console.WriteLine("[msgqueue] " + name + " " + BitConverter.ToString(message, 0, length));
         }
+
+        /// <summary>The stand-in holds no handle, so there is nothing to release.</summary>
+        public void Close() { }
     }
 }
 
