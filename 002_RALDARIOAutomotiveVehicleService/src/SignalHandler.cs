@@ -211,11 +211,12 @@ namespace RALDARIO.Automotive.VehicleService
             }
             
             // Rasie the new signal event
-            if (handler != null)
+            NewSignalEventHandler subscribers = handler;
+            if (subscribers != null)
             {
-                // The field is read at this point while add and remove lock the instance; a
-                // subscriber removed concurrently may still receive this value.
-                handler(this, value);
+                // The field is read once while add and remove lock the instance; a subscriber
+                // removed concurrently may still receive this value.
+                subscribers(this, value);
             }
         }
 
@@ -402,8 +403,11 @@ namespace RALDARIO.Automotive.VehicleService
                     this.service.ProcessSignalChanges();
                 }
             }
-            catch (Exception )
+            catch (Exception e)
             {
+                // Processing has ended: the thread is let go, so that Start can launch a new one.
+                Console.WriteLine(VehicleInterface.logName + this.className + ".ThreadProc(): signal processing ended by an exception: " + e.Message);
+                Interlocked.CompareExchange(ref this.thread, null, Thread.CurrentThread);
             }
         }
 
@@ -415,11 +419,15 @@ namespace RALDARIO.Automotive.VehicleService
             // Terminate the thread first.
             if (this.service != null)
             {
-                // Processing is ended before deregistering and disposing, so the loop is not
-                // delivering changes while the service is torn down.
-                if (this.Started)
+                // Processing is ended, and its thread waited for unless this is that thread, before
+                // deregistering and disposing, so the loop is not delivering changes while the
+                // service is torn down.
+                Thread running = this.thread;
+                if (running != null)
                 {
                     this.Stop();
+                    if (running != Thread.CurrentThread)
+                        running.Join();
                 }
 
                 if (this.signalHandlers != null && this.signalHandlers.Count > 0)

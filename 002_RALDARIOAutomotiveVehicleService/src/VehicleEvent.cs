@@ -143,9 +143,10 @@ namespace RALDARIO.Automotive.VehicleService
             // nobody is subscribed.
             T converted = converter(value);
 
-            // Events can be empty so test for it
-            if (this.ChangedEventStorage != null)
-                this.ChangedEventStorage(converted);
+            // Events can be empty so test for it, on one read of the subscribers
+            VehicleEventHandler subscribers = this.ChangedEventStorage;
+            if (subscribers != null)
+                subscribers(converted);
         }
 
         #endregion
@@ -201,9 +202,10 @@ namespace RALDARIO.Automotive.VehicleService
         {
             T converted = converter(value);
 
-            // Events can be empty so test for it
-            if (this.ReceivedEventStorage != null)
-                this.ReceivedEventStorage(converted);
+            // Events can be empty so test for it, on one read of the subscribers
+            VehicleEventHandler subscribers = this.ReceivedEventStorage;
+            if (subscribers != null)
+                subscribers(converted);
         }
 
         #endregion // end Received

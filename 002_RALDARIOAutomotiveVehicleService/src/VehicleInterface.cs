@@ -160,7 +160,7 @@ namespace RALDARIO.Automotive.VehicleService
         private void AllocateEvents()
         {
             // Only 11-bit and 29-bit buses are mapped. Any other type logs and returns, leaving
-            // every event field null, and Close then throws a NullReferenceException.
+            // every event field null, and Close then has nothing to close.
             switch (SignalService.CANBusType)
             {
                 case CanBusType.Can11Bit:
@@ -208,7 +208,8 @@ namespace RALDARIO.Automotive.VehicleService
         /// </summary>
         public void Close()
         {
-            CloseVehicleEvent();
+            if (Speed != null)
+                CloseVehicleEvent();
         }
 
 

@@ -144,6 +144,24 @@ namespace RadioXoverNav.Tests
         }
 
         [Fact]
+        public void ProcessingEndedByAThrowingHandlerStartsAgainForTheNextSubscriber()
+        {
+            Open("bus 11");
+            Signal minute = Map11BIT.BCAN.TIMEandDATE_NQS.Minute2Signal;
+            bool thrown = false;
+            vehicle.Minute.Changed += value => { if (!thrown) { thrown = true; throw new InvalidOperationException(); } };
+            Thread.Sleep(200);
+            Write(bus11, minute, 7);
+            WaitFor(() => thrown);
+            Thread.Sleep(200);
+
+            List<int> seen = Record<int>(h => vehicle.Minute.Changed += h);
+            Thread.Sleep(200);
+            Write(bus11, minute, 8);
+            WaitFor(() => Copy(seen).Length == 1);
+        }
+
+        [Fact]
         public void UnsubscribingStopsDeliveriesSubscribingResumesThemAndCloseEndsThem()
         {
             Open("bus 11");
