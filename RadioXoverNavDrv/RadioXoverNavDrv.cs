@@ -243,7 +243,7 @@ namespace RadioXoverNavDrv
                     // NUL is shown. If the name has no NUL, IndexOf returns -1 and Substring
                     // throws, and this handler has no catch around it.
                     string sPhoneName = devicelist[0].DeviceName.Substring(0, devicelist[0].DeviceName.IndexOf('\0')); //Truncate
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(26, sPhoneName);
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.BTConnected, sPhoneName);
                 }
             }
         }
@@ -269,15 +269,15 @@ namespace RadioXoverNavDrv
                         interceptCall.PressKey(PhoneManager.VirtualKey.Tel);
                     else if (oPhoneStatus.status == StatusPhone.CallConnected)    //Radio Phone |   N   |        |   |      |
                     {
-                        // With a single call connected, a long Tel press is sent and the display
-                        // is sent message 27.
+                        // With a single call connected, a long Tel press is sent and the display's
+                        // connected call screen is cleared.
                         interceptCall.LongPressKey(PhoneManager.VirtualKey.Tel);
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(27, string.Empty);
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearConnectedCall, string.Empty);
                     }
                     else if (oPhoneStatus.status == StatusPhone.SecondCallConnected)
                     {
                         interceptCall.LongPressKey(PhoneManager.VirtualKey.Tel);
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(17, string.Empty);
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearOutgoingCall, string.Empty);
                     }
                     else if (oPhoneStatus.status == StatusPhone.ConferenceCall)
                     {
@@ -285,12 +285,12 @@ namespace RadioXoverNavDrv
                         // display refresh below uses single-call info.
                         oPhoneStatus.status = StatusPhone.CallConnected;
                         interceptCall.LongPressKey(PhoneManager.VirtualKey.Tel);
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                     }
                     else if (oPhoneStatus.status == StatusPhone.SecondDial) //Stato particolare, il BT pensa si tratti di incoming2 (in confcall)
                     {
                         interceptCall.PressKey(PhoneManager.VirtualKey.Tel);
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                     }
                     else
                     {
@@ -314,11 +314,11 @@ namespace RadioXoverNavDrv
                             oCTM2.sendRingSts(false);
                             if (oPhoneStatus.flagCall == Status1Call.IN)
                             {
-                                oDisplayDrv.RadioNavWriteInfoMessage_Drv(19, string.Empty);
+                                oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearIncomingCall, string.Empty);
                             }
                             else
                             {
-                                oDisplayDrv.RadioNavWriteInfoMessage_Drv(17, string.Empty);
+                                oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearOutgoingCall, string.Empty);
                             }
                             // Marks a reject as pending. oPhone_Ring then stops refreshing the
                             // incoming screen until HangUpComplete or CallWaitingEnd clears the
@@ -326,11 +326,11 @@ namespace RadioXoverNavDrv
                             oDisplayDrv.RejectInProgress = 1; 
                             break;
                         case StatusPhone.CallConnected:
-                            oDisplayDrv.RadioNavWriteInfoMessage_Drv(27, string.Empty);
+                            oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearConnectedCall, string.Empty);
                             break;
                         case StatusPhone.CallWaiting:
                             oCTM2.sendRingSts(false);
-                            oDisplayDrv.RadioNavWriteInfoMessage_Drv(19, string.Empty);
+                            oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearIncomingCall, string.Empty);
                             // Rejecting the waiting call leaves the first call as the only one
                             // connected, so the second call's display data is cleared.
                             oPhoneStatus.status = StatusPhone.CallConnected;
@@ -338,13 +338,13 @@ namespace RadioXoverNavDrv
                             break;
                         case StatusPhone.SecondDial:
                             oCTM2.sendRingSts(false);
-                            oDisplayDrv.RadioNavWriteInfoMessage_Drv(17, string.Empty);
+                            oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearOutgoingCall, string.Empty);
                             break;
                         case StatusPhone.ConferenceCall:
-                            oDisplayDrv.RadioNavWriteInfoMessage_Drv(27, string.Empty);
+                            oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearConnectedCall, string.Empty);
                             break;
                         case StatusPhone.SecondCallConnected:
-                            oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                            oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                             break;
                         default:
                             break;
@@ -361,7 +361,7 @@ namespace RadioXoverNavDrv
                     if (oPhoneStatus.status == StatusPhone.CallConnected || oPhoneStatus.status == StatusPhone.SecondDial || oPhoneStatus.status == StatusPhone.ConferenceCall || oPhoneStatus.status == StatusPhone.SecondCallConnected)
                     {
                         interceptCall.PressKey(PhoneManager.VirtualKey.Source);
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                     }
                     break;
                 case KeyNav.Switch:      //RadioNav | Swith     | Holding |   W   |    W  | Miss |
@@ -372,12 +372,12 @@ namespace RadioXoverNavDrv
                     if (oPhoneStatus.status == StatusPhone.SecondCallConnected)
                     {
                         interceptCall.PressKey(PhoneManager.VirtualKey.Tel);
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                     }
                     else if (oPhoneStatus.status == StatusPhone.ConferenceCall)
                     {
                         interceptCall.LongPressKey(PhoneManager.VirtualKey.Tel);
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                     }
                     break;
                 case KeyNav.UpSts:
@@ -443,7 +443,7 @@ namespace RadioXoverNavDrv
                 Console.WriteLine("RXN:checkCalls_Tick() oPhoneStatus.status -> " + oPhoneStatus.status.ToString());
                 if (oPhoneStatus.status == StatusPhone.CallConnected || oPhoneStatus.status == StatusPhone.SecondCallConnected || oPhoneStatus.status == StatusPhone.ConferenceCall)
                 {
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                 }
             }
         }
@@ -555,7 +555,7 @@ namespace RadioXoverNavDrv
                         if (lastMessage.CompareTo(oDisplayDrv.InfoMessage()) != 0) oDisplayDrv.needIncomingUpdate = true;
                         if (oDisplayDrv.needIncomingUpdate)
                         {
-                            oDisplayDrv.RadioNavWriteInfoMessage_Drv(20, oDisplayDrv.InfoMessage());
+                            oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.IncomingCall, oDisplayDrv.InfoMessage());
                             oCTM2.sendRingSts(true); //Send Ring_Sts
                             oDisplayDrv.needIncomingUpdate = false;
                             Logger.WriteLine("RXN:oPhone_Ring() Display: " + oDisplayDrv.InfoMessage());
@@ -584,7 +584,7 @@ namespace RadioXoverNavDrv
                     oDisplayDrv.Caller2 = e.CallerID;
                     oDisplayDrv.Type2 = interceptCall.FindPhoneBookEntry(e.PhoneNumber);
                     oDisplayDrv.Number2 = e.PhoneNumber;
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(19, string.Empty);
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearIncomingCall, string.Empty);
                     int[] callS = oCanMsgs.ReadCallStatus();
                     // callS[0] and callS[1] come from CAN and are read as line 1 and line 2 being
                     // active. With both at 1 the calls are treated as a conference.
@@ -655,7 +655,7 @@ namespace RadioXoverNavDrv
                 }
                 // Every key-on PhoneCallActive event ends with a refresh of the call info screen,
                 // whatever the state.
-                oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
             }
         }
 
@@ -671,11 +671,11 @@ namespace RadioXoverNavDrv
                         oCTM2.sendRingSts(false); //Send Ring_Sts
                         if (oPhoneStatus.flagCall == Status1Call.IN)
                         {
-                            oDisplayDrv.RadioNavWriteInfoMessage_Drv(19, string.Empty);
+                            oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearIncomingCall, string.Empty);
                         }
                         else
                         {
-                            oDisplayDrv.RadioNavWriteInfoMessage_Drv(17, string.Empty);
+                            oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearOutgoingCall, string.Empty);
                         }
                         // RejectInProgress is cleared here so the next incoming call can display
                         // again.
@@ -688,7 +688,7 @@ namespace RadioXoverNavDrv
                         }
                         break;
                     case StatusPhone.CallConnected:
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(27, string.Empty);
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearConnectedCall, string.Empty);
                         if (true == callInProgress.IsEnabled)
                         {
                             callInProgress.Stop();
@@ -698,19 +698,19 @@ namespace RadioXoverNavDrv
                         break;
                     case StatusPhone.CallWaiting:
                         oCTM2.sendRingSts(false); //Send Ring_Sts
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(19, string.Empty);
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearIncomingCall, string.Empty);
                         oDisplayDrv.resetCall2();
                         oPhoneStatus.status = StatusPhone.CallConnected;
                         break;
                     case StatusPhone.SecondDial:
                         oCTM2.sendRingSts(false); //Send Ring_Sts
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(17, string.Empty);
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearOutgoingCall, string.Empty);
                         oDisplayDrv.resetCall2();
                         oPhoneStatus.status = StatusPhone.CallConnected;
                         break;
 
                     case StatusPhone.ConferenceCall:
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(27, string.Empty);
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearConnectedCall, string.Empty);
                         int[] callS = oCanMsgs.ReadCallStatus();
                         Logger.WriteLine(LogZone.Debug, "RXN:oPhone_HangUpComplete() callS[0]: " + callS[0].ToString());
                         Logger.WriteLine(LogZone.Debug, "RXN:oPhone_HangUpComplete() callS[1]: " + callS[1].ToString());
@@ -734,7 +734,7 @@ namespace RadioXoverNavDrv
                     case StatusPhone.SecondCallConnected:
                         oCTM2.sendRingSts(false); //Send Ring_Sts
                         oDisplayDrv.resetCall2();
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                         oPhoneStatus.status = StatusPhone.CallConnected;
                         break;
                     default:
@@ -765,7 +765,7 @@ namespace RadioXoverNavDrv
                     oDisplayDrv.Number = e.PhoneNumber;
                     oDisplayDrv.Type = interceptCall.FindPhoneBookEntry(oDisplayDrv.Number);
                     oDisplayDrv.Caller = e.CallerID;
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(18, oDisplayDrv.InfoMessage());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.OutgoingCall, oDisplayDrv.InfoMessage());
 
                     if (false == callInProgress.IsEnabled)
                     {
@@ -781,7 +781,7 @@ namespace RadioXoverNavDrv
                     oDisplayDrv.Number2 = e.PhoneNumber;
                     oDisplayDrv.Type2 = interceptCall.FindPhoneBookEntry(oDisplayDrv.Number2);
                     oDisplayDrv.Caller2 = e.CallerID;
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(18, oDisplayDrv.InfoMessage2());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.OutgoingCall, oDisplayDrv.InfoMessage2());
                 }
             }
         }
@@ -809,7 +809,7 @@ namespace RadioXoverNavDrv
                 // This sends the text of the slot updated above.
                 if (oDisplayDrv.needIncomingUpdate)
                 {
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(20, (oPhoneStatus.status == StatusPhone.SecondDial || oPhoneStatus.status == StatusPhone.CallWaiting) ? oDisplayDrv.InfoMessage2() : oDisplayDrv.InfoMessage());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.IncomingCall, (oPhoneStatus.status == StatusPhone.SecondDial || oPhoneStatus.status == StatusPhone.CallWaiting) ? oDisplayDrv.InfoMessage2() : oDisplayDrv.InfoMessage());
                     oCTM2.sendRingSts(true); //Send Ring_Sts
                     oDisplayDrv.needIncomingUpdate = false;
                     Console.WriteLine("RXN:oPhone_Ring() Display: " + oDisplayDrv.InfoMessage());
@@ -831,13 +831,13 @@ namespace RadioXoverNavDrv
                     oDisplayDrv.Type = interceptCall.FindPhoneBookEntry(oDisplayDrv.Number);
                     if (oPhoneStatus.flagCall == Status1Call.IN)
                     {
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(19, string.Empty);
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearIncomingCall, string.Empty);
                     }
                     else
                     {
-                        oDisplayDrv.RadioNavWriteInfoMessage_Drv(17, string.Empty);
+                        oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearOutgoingCall, string.Empty);
                     }
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                 }
                 else if (oPhoneStatus.status == StatusPhone.CallWaiting)
                 {
@@ -846,8 +846,8 @@ namespace RadioXoverNavDrv
                     oDisplayDrv.Number2 = e.PhoneNumber;
                     oDisplayDrv.Caller2 = e.CallerID;
                     oDisplayDrv.Type2 = interceptCall.FindPhoneBookEntry(oDisplayDrv.Number2);
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(19, string.Empty);
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearIncomingCall, string.Empty);
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                 }
                 else if (oPhoneStatus.status == StatusPhone.SecondDial)
                 {
@@ -856,8 +856,8 @@ namespace RadioXoverNavDrv
                     oDisplayDrv.Number2 = e.PhoneNumber;
                     oDisplayDrv.Caller2 = e.CallerID;
                     oDisplayDrv.Type2 = interceptCall.FindPhoneBookEntry(oDisplayDrv.Number2);
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(17, string.Empty);
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearOutgoingCall, string.Empty);
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                 }
                 if (false == callInProgress.IsEnabled)
                 {
@@ -885,13 +885,13 @@ namespace RadioXoverNavDrv
                     // CallWaiting.
                     interceptCall.GetPhoneNumber();//Update info for second incoming call caller ID
                     oDisplayDrv.State2 = oHmi.GetHMIResources(EREG_HMI_STRINGS.HMI_INCOMING.ToString());
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(20, oDisplayDrv.InfoMessage2());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.IncomingCall, oDisplayDrv.InfoMessage2());
                     oCTM2.sendRingSts(true); //Send Ring_Sts
                 }
                 else if (oPhoneStatus.status == StatusPhone.CallConnected)
                 {
                     oCTM2.sendRingSts(false); //Send Ring_Sts
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(19, string.Empty);
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearIncomingCall, string.Empty);
                     oDisplayDrv.resetCall2();
                 }
             }
@@ -902,7 +902,7 @@ namespace RadioXoverNavDrv
             if (oPhoneStatus.VehicleKeyOn == true)
             {
                 oCTM2.sendRingSts(false); //Send Ring_Sts
-                oDisplayDrv.RadioNavWriteInfoMessage_Drv(19, string.Empty);
+                oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearIncomingCall, string.Empty);
                 int[] callS = oCanMsgs.ReadCallStatus();
                 if (callS[1] == 1)  //Second call is on
                 {
@@ -915,7 +915,7 @@ namespace RadioXoverNavDrv
                         oPhoneStatus.status = StatusPhone.SecondCallConnected;
                     }
                     oDisplayDrv.State = oHmi.GetHMIResources(EREG_HMI_STRINGS.HMI_CONNECTED.ToString());
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                     if (false == callInProgress.IsEnabled)
                     {
                         callInProgress.Start();
@@ -930,7 +930,7 @@ namespace RadioXoverNavDrv
                 if (oDisplayDrv.RejectInProgress == 1) //Se c'e' stato un reject nell'incomingcall2 va ripristinato
                 {
                     oPhoneStatus.status = StatusPhone.CallConnected;
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCall1());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCall1());
                 }
                 oDisplayDrv.RejectInProgress = 0; //Finito, possiamo inviare nuovamente un nuovo reject
             }
@@ -947,8 +947,8 @@ namespace RadioXoverNavDrv
                 {
                     oCTM2.sendRingSts(false); //Send Ring_Sts
                     oPhoneStatus.status = StatusPhone.ConferenceCall;
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(17, string.Empty);
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearOutgoingCall, string.Empty);
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                 }
             }
         }
@@ -961,8 +961,8 @@ namespace RadioXoverNavDrv
                 Logger.WriteLine(LogZone.Debug, "***RXN:oPhone_Connected() ConferenceCall !!!");
                 oCTM2.sendRingSts(false); //Send Ring_Sts
                 oPhoneStatus.status = StatusPhone.ConferenceCall;
-                oDisplayDrv.RadioNavWriteInfoMessage_Drv(17, string.Empty);
-                oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearOutgoingCall, string.Empty);
+                oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
             }
         }
         private void oPhone_AnswerComplete(object sender, PhoneAppNotificationEventArgs e)
@@ -977,7 +977,7 @@ namespace RadioXoverNavDrv
                     oDisplayDrv.Number = e.PhoneNumber;
                     oDisplayDrv.Type = interceptCall.FindPhoneBookEntry(oDisplayDrv.Number);
                     oDisplayDrv.Caller = e.CallerID;
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(28, oDisplayDrv.InfoCallDsy());
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ConnectedCall, oDisplayDrv.InfoCallDsy());
                 }
             }
         }
@@ -990,7 +990,7 @@ namespace RadioXoverNavDrv
             oHmi.RemovePrivacyMenu();
             oPhoneStatus.ConnectedPhone = null;
 
-            oDisplayDrv.RadioNavWriteInfoMessage_Drv(25, string.Empty);
+            oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearBTConnected, string.Empty);
         }
 
 
@@ -1073,7 +1073,7 @@ namespace RadioXoverNavDrv
                             oPhoneStatus.ConnectedPhone = (devicelist[0].BtAddr.ToString("X2"));
                             oHmi.ConnectedPhone = oPhoneStatus.ConnectedPhone;
                             string sPhoneName = devicelist[0].DeviceName.Substring(0, devicelist[0].DeviceName.IndexOf('\0')); //Truncate
-                            oDisplayDrv.RadioNavWriteInfoMessage_Drv(26, sPhoneName);
+                            oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.BTConnected, sPhoneName);
                         }
                     }
                 }
@@ -1147,7 +1147,7 @@ namespace RadioXoverNavDrv
                     oPhoneStatus.ConnectedPhone = (devicelist[0].BtAddr.ToString("X2"));
                     oHmi.ConnectedPhone = oPhoneStatus.ConnectedPhone;
                     string sPhoneName = devicelist[0].DeviceName.Substring(0, devicelist[0].DeviceName.IndexOf('\0')); //Truncate
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(26, sPhoneName);
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.BTConnected, sPhoneName);
                 }
             }
         }
@@ -1167,7 +1167,7 @@ namespace RadioXoverNavDrv
                     //Nullify device address
                     oPhoneStatus.ConnectedPhone = null;
                     oHmi.ConnectedPhone = oPhoneStatus.ConnectedPhone;
-                    oDisplayDrv.RadioNavWriteInfoMessage_Drv(25, string.Empty);
+                    oDisplayDrv.RadioNavWriteInfoMessage_Drv((int)cDisplayDrv.InfoCode.ClearBTConnected, string.Empty);
                 }
                 catch (Exception ex)
                 {

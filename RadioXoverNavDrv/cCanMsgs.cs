@@ -252,32 +252,32 @@ namespace RadioXoverNavDrv
                     Logger.WriteLine(LogZone.Error, "RXN:RxRemoteCmdCodeEvHndl: " + e.SignalValue.Signal.SignalId.ToString());
                     SignalValue v = signalService.GetSignal(e.SignalValue.Signal);
                     Logger.WriteLine(LogZone.Error, "RXN:RemoteCmdCode value: " + v.ToInt32().ToString());
-                    // The case values match CommandCode: 11 and 13 both accept, 12 and 18 both
-                    // reject, 14 ignores; any other code leaves Idle.
+                    // An accepted call and an accepted SMS read both accept, a rejected and a closed
+                    // call both reject, a rejected SMS read ignores; any other code leaves Idle.
                     switch (v.ToInt32())
                     {
-                        case 11:
+                        case (int)CommandCode.CallAccepted:
                             k = KeyNav.AcceptCc;
                             break;
-                        case 12:
+                        case (int)CommandCode.CallRejected:
                             k = KeyNav.RejectCc;
                             break;
-                        case 13:
+                        case (int)CommandCode.ReadSMSAccepted:
                             k = KeyNav.AcceptCc;
                             break;
-                        case 14:
+                        case (int)CommandCode.ReadSMSRejected:
                             k = KeyNav.IgnoreCc;
                             break;
-                        case 16:
+                        case (int)CommandCode.CallRedirection:
                             k = KeyNav.Redirect;
                             break;
-                        case 17:
+                        case (int)CommandCode.CallsSwitch:
                             k = KeyNav.Switch;
                             break;
-                        case 15:
+                        case (int)CommandCode.MuteToggle:
                             k = KeyNav.MutePress;
                             break;
-                        case 18:
+                        case (int)CommandCode.CloseCall:
                             k = KeyNav.RejectCc;
                             break;
                         default:

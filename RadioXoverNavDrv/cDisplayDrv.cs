@@ -265,9 +265,9 @@ namespace RadioXoverNavDrv
 
         
         /// <summary>
-        /// With privacy active, only layouts 25 and 26 (the BT connect codes in InfoCode) are
-        /// written and 0 is returned; everything else is written. The first branch runs when
-        /// readPrivacySts returns false.
+        /// With privacy active, only the BT connect layouts (InfoCode.ClearBTConnected and
+        /// BTConnected) are written; any other layout is left unwritten and 0 is returned. The
+        /// first branch runs when readPrivacySts returns false.
         /// </summary>
         public int RadioNavWriteInfoMessage_Drv(int nLayoutIndex, string wszMessage)
         {
@@ -276,7 +276,7 @@ namespace RadioXoverNavDrv
                 Logger.WriteLine("RNAV Display :\n" + wszMessage.ToString());
                 return cDisplayDrv.RadioNavWriteInfoMessage(nLayoutIndex, wszMessage);
             }
-            else if (nLayoutIndex == 26 || nLayoutIndex == 25)
+            else if (nLayoutIndex == (int)InfoCode.BTConnected || nLayoutIndex == (int)InfoCode.ClearBTConnected)
             {
                 Logger.WriteLine("RNAV Display :\n" + wszMessage.ToString());
                 return cDisplayDrv.RadioNavWriteInfoMessage(nLayoutIndex, wszMessage);

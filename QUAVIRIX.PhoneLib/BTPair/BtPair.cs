@@ -183,7 +183,7 @@ namespace QUAVIRIX.PhoneLib.BTPair
                 // stays '\0', and the resulting string keeps any trailing nulls.
                 Buffer.BlockCopy(buffer, j, ubstrDeviceName, 0, sizeof(char)*BTPAIRAPI_DEVICE_NAME_LEN); device[i].m_szDeviceName = new string(ubstrDeviceName); j += sizeof(char) * BTPAIRAPI_DEVICE_NAME_LEN; //BTPAIRAPI_DEVICE_NAME_LEN
 
-                Buffer.BlockCopy(buffer, j, device[i].m_arbLinkKey, 0, sizeof(byte)*16); j += sizeof(byte) * BTPAIRAPI_LINK_KEY_LEN ; //BTPAIRAPI_LINK_KEY_LEN
+                Buffer.BlockCopy(buffer, j, device[i].m_arbLinkKey, 0, sizeof(byte)*BTPAIRAPI_LINK_KEY_LEN); j += sizeof(byte) * BTPAIRAPI_LINK_KEY_LEN ; //BTPAIRAPI_LINK_KEY_LEN
 
                 // The count sits 2 bytes past the key, after padding, and 2 more padding bytes
                 // follow, so the step is 8 and the record ends on an 8-byte boundary.

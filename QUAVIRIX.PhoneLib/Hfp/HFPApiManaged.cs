@@ -82,12 +82,12 @@ namespace QUAVIRIX.PhoneLib.Hfp
 
             int result = -1;
             int retIndex = index;
-            uint retType = (uint)PhoneCapSupport.NotSupported;
+            uint retType = (uint)PhoneBookEntryType.Unknown;
 
 
             try
             {
-                result = NativeMethods.HFPGetPhoneHandle(out phone, 1u);
+                result = NativeMethods.HFPGetPhoneHandle(out phone, (uint)NativeMethods.PhoneType.Bluetooth);
             }
             catch (Exception)
             {
@@ -171,7 +171,7 @@ namespace QUAVIRIX.PhoneLib.Hfp
             
             try
             {
-                result = NativeMethods.HFPGetPhoneHandle(out phone, 1u);
+                result = NativeMethods.HFPGetPhoneHandle(out phone, (uint)NativeMethods.PhoneType.Bluetooth);
             }
             catch (Exception)
             {
@@ -234,7 +234,7 @@ namespace QUAVIRIX.PhoneLib.Hfp
 
                 try
                 {
-                    result = NativeMethods.HFPGetPhoneHandle(out phone, 1u);
+                    result = NativeMethods.HFPGetPhoneHandle(out phone, (uint)NativeMethods.PhoneType.Bluetooth);
                 }
                 catch (Exception)
                 {
