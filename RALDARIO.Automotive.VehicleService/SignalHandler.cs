@@ -62,7 +62,7 @@ namespace RALDARIO.Automotive.VehicleService
         /// SignalChangedEventHandler for filtered signals
         /// </summary>
 
-        private SignalChangedEventHandler handler_handler;
+        private SignalChangedEventHandler changeHandler;
 
         private string className = ".SignalHandler";
 
@@ -80,7 +80,7 @@ namespace RALDARIO.Automotive.VehicleService
             {
                 // Single-signal updates go through handler_Single, which drops invalid values
                 // before Process_Signal runs.
-                handler_handler = new SignalChangedEventHandler(this.handler_Single);
+                changeHandler = new SignalChangedEventHandler(this.handler_Single);
             }
         }
 
@@ -98,7 +98,7 @@ namespace RALDARIO.Automotive.VehicleService
             {
                 // Filter updates reuse handler_Single; the handler is left null when the array is
                 // null or empty, and registration then skips it.
-                handler_handler = new SignalChangedEventHandler(this.handler_Single);
+                changeHandler = new SignalChangedEventHandler(this.handler_Single);
             }
         }
 
@@ -148,11 +148,11 @@ namespace RALDARIO.Automotive.VehicleService
                 {
                     // Filters take precedence over the single signal; the same test order is used
                     // when deregistering so the matching registration is removed.
-                    service.RegisterSignalChangeHandler(this.filters, this.handler_handler.Invoke);
+                    service.RegisterSignalChangeHandler(this.filters, this.changeHandler.Invoke);
                 }
                 else if (signal != null)
                 {
-                    service.RegisterSignalChangeHandler(this.signal, this.handler_handler.Invoke);
+                    service.RegisterSignalChangeHandler(this.signal, this.changeHandler.Invoke);
                 }
 
 

@@ -10,7 +10,7 @@ namespace RadioXoverNavDrv
     {
         public int dLat;
         public int dLon;
-        public int[] bite;
+        public int[] flags;
         public string bin;
         public string fileId;
         public string mac_received = string.Empty;
@@ -18,12 +18,12 @@ namespace RadioXoverNavDrv
         public string option2 = string.Empty;
         public int driveMeUse = -1;
 
-        public EventDriveMe(int Lat, int Lon, string mac, int[] bits, string binn, string opt1, string opt2, string fId)
+        public EventDriveMe(int Lat, int Lon, string mac, int[] flags, string bin, string opt1, string opt2, string fId)
         {
             this.dLat = Lat;
             this.dLon = Lon;
-            this.bite = bits;
-            this.bin = binn;
+            this.flags = flags;
+            this.bin = bin;
             this.mac_received = mac;
             this.option1 = opt1;
             this.option2 = opt2;

@@ -170,7 +170,7 @@ namespace RadioXoverNavDrv
         public void sendCTM2_NCV2(bool privacy, uint wParam)
         {
             SignalValue[] sendSignalArray = new SignalValue[2];
-            SignalValue siganlValue;
+            SignalValue signalValue;
             int iTempPrivacy = 0;
 
             if (privacy)
@@ -179,11 +179,11 @@ namespace RadioXoverNavDrv
             {
                // A signal is written only when its current value differs from the wanted one,
                // which avoids needless updates.
-               siganlValue = signalService.GetSignal(PrivacySts);
-               if (siganlValue.ToInt32() != iTempPrivacy)
+               signalValue = signalService.GetSignal(PrivacySts);
+               if (signalValue.ToInt32() != iTempPrivacy)
                {
-                   siganlValue = new SignalValue(PrivacySts, iTempPrivacy);
-                   signalService.SetSignal(siganlValue);                 
+                   signalValue = new SignalValue(PrivacySts, iTempPrivacy);
+                   signalService.SetSignal(signalValue);                 
                }
 
                sendSignalArray[0] = signalService.GetSignal(PhoneCallRedirectionSts);

@@ -192,7 +192,7 @@ namespace RadioXoverNavDrv
         /// The order is work, home, mobile, matching the checks in FindPhoneBookEntry; entries stay
         /// null until setTypeResources runs.
         /// </summary>
-        private string[] typeNUmber = new string[3];        
+        private string[] typeNumber = new string[3];        
         private VirtualKey key = VirtualKey.Unknown;
 
         IntPtr nphone;
@@ -205,14 +205,14 @@ namespace RadioXoverNavDrv
         
         public void setTypeResources(string work, string home, string mobile)
         {
-            typeNUmber[0] = work;
-            typeNUmber[1] = home;
-            typeNUmber[2] = mobile;
+            typeNumber[0] = work;
+            typeNumber[1] = home;
+            typeNumber[2] = mobile;
             
         }
         /// <summary>
         /// Maps the phonebook location type to the text set by setTypeResources. Types other than
-        /// 1, 2 and 4 give an empty string. Example: pdwLocType 2 gives typeNUmber[1], the home
+        /// 1, 2 and 4 give an empty string. Example: pdwLocType 2 gives typeNumber[1], the home
         /// text.
         /// </summary>
         public string FindPhoneBookEntry(string number)
@@ -228,15 +228,15 @@ namespace RadioXoverNavDrv
             
             if (PhoneManager.HFP_PNTYPE_LOC_WORK == pdwLocType)
             {
-                typeInNum = typeNUmber[0];
+                typeInNum = typeNumber[0];
             }
             else if (PhoneManager.HFP_PNTYPE_LOC_HOME == pdwLocType)
             {
-                typeInNum = typeNUmber[1];
+                typeInNum = typeNumber[1];
             }
             else if (PhoneManager.HFP_PNTYPE_LOC_MOBILE == pdwLocType)
             {
-                typeInNum = typeNUmber[2];
+                typeInNum = typeNumber[2];
             }
             return typeInNum;
         }

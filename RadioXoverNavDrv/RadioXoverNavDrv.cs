@@ -24,12 +24,12 @@ namespace RadioXoverNavDrv
     {
         /// <summary>
         /// These delays are in milliseconds. to6Delay and to7Delay are not used in this file.
-        /// tenDelay (8000) drives the call refresh timer and fiveDelay (5000) the DriveMe search
+        /// eightDelay (8000) drives the call refresh timer and fiveDelay (5000) the DriveMe search
         /// timer.
         /// </summary>
         const int to6Delay = 1000;
         const int to7Delay = 5000;
-        const int tenDelay = 8000;
+        const int eightDelay = 8000;
         const int fiveDelay = 5000;
 
         NonVisualPanel _speechPanel;
@@ -187,9 +187,9 @@ namespace RadioXoverNavDrv
                     oPhone.PhoneServiceState += new PhoneAppNotificationEventHandler(oPhone_PhoneServiceState);
 
                     //The BT Auth Manager will check every 8 sec if call is still in progress
-                    callInProgress = new UITimer(tenDelay);
+                    callInProgress = new UITimer(eightDelay);
                     // While a call is connected, the tick re-sends the call info screen every
-                    // tenDelay milliseconds so the RadioNav display stays in step.
+                    // eightDelay milliseconds so the RadioNav display stays in step.
                     callInProgress.Tick += new EventHandler(checkCalls_Tick);
 
                     //Search DriveMe messages in phone every 5 sec

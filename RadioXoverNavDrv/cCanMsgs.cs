@@ -160,24 +160,24 @@ namespace RadioXoverNavDrv
         {
             try
             {
-                SignalValue muteStsRX         = new SignalValue(InfoCodeAck,       (int)0);
-                SignalValue call5toggleOnRX   = new SignalValue(RemoteCommandCode, (int)(CommandCode.CallAccepted));
+                SignalValue infoCodeAckRX   = new SignalValue(InfoCodeAck,       0);
+                SignalValue remoteCommandRX = new SignalValue(RemoteCommandCode, (int)CommandCode.CallAccepted);
 
                 // Filters are grouped so that one handler receives acknowledge, remote command,
                 // mute and second-call changes; RxRemoteCmdCodeEvHndl tells them apart by
                 // SignalId.
-                filters[0] = new SignalFilterCompareToX(muteStsRX.Signal, true, muteStsRX);
-                filters[1] = new SignalFilterCompareToX(call5toggleOnRX.Signal, false, call5toggleOnRX);
+                filters[0] = new SignalFilterCompareToX(infoCodeAckRX.Signal, true, infoCodeAckRX);
+                filters[1] = new SignalFilterCompareToX(remoteCommandRX.Signal, false, remoteCommandRX);
                 filters[2] = new SignalFilterComparison(MuteSts, SignalComparisonOperator.NotEqualTo);
                 filters[3] = new SignalFilterComparison(Call2Sts, SignalComparisonOperator.EqualTo);
 
-                SignalFilter s_f1 = new SignalFilterComparison(RadioNavActive, SignalComparisonOperator.EqualTo);
+                SignalFilter powerFilter = new SignalFilterComparison(RadioNavActive, SignalComparisonOperator.EqualTo);
 
 				// Only the first prompt signal triggers the handler, which then reads all eight
 				// together.
 				signalService.RegisterSignalChangeHandler(vocalInstruction[0], new SignalChangedEventHandler(RxSignalEvHndl));
 				signalService.RegisterSignalChangeHandler(filters, new SignalChangedEventHandler(RxRemoteCmdCodeEvHndl));
-				signalService.RegisterSignalChangeHandler(s_f1, new SignalChangedEventHandler(RxRemotePowerEvent));
+				signalService.RegisterSignalChangeHandler(powerFilter, new SignalChangedEventHandler(RxRemotePowerEvent));
 
 				while (true)
                 {

@@ -12,32 +12,32 @@ namespace RadioXoverNavDrv
         /// caller reads that entry and must close it. A missing entry or any error closes the
         /// archive and gives null.
         /// </summary>
-        public static Stream GetStreamFromZipArchive(string srtArchiveFile, string strFile, string strPwd = null)
+        public static Stream GetStreamFromZipArchive(string strArchiveFile, string strFile, string strPwd = null)
         {
-            ZipInputStream zipOut = null;
+            ZipInputStream zipIn = null;
             try
             {
-                zipOut = new ZipInputStream(File.OpenRead(srtArchiveFile));
+                zipIn = new ZipInputStream(File.OpenRead(strArchiveFile));
                 // The password must be set before the first GetNextEntry so encrypted entries can
                 // be read.
-                zipOut.Password = strPwd;
+                zipIn.Password = strPwd;
                 ZipEntry entry;
-                while ((entry = zipOut.GetNextEntry()) != null)
+                while ((entry = zipIn.GetNextEntry()) != null)
                 {
                     if (strFile.CompareTo(entry.Name) == 0)
                     {
                         Logger.WriteLine(LogZone.Error, "SMS:ZipInt:GetZipStream()  file found: " + entry.Name);
                         // The stream is returned open on purpose; closing it here would leave the
                         // caller with nothing to read.
-                        return zipOut;
+                        return zipIn;
                     }
                 }
-                zipOut.Close();
+                zipIn.Close();
             }
             catch (Exception exception)
             {
-                if (zipOut != null)
-                    zipOut.Close();
+                if (zipIn != null)
+                    zipIn.Close();
                 Logger.WriteLine(LogZone.Error, "SMS_R:cZipInterface:GetStreamFromZipArchive()  Exception: " + exception.ToString());
                 return null;
             }
@@ -49,32 +49,32 @@ namespace RadioXoverNavDrv
         /// Overwrites the archive with a single entry holding all of inStream, copied from its
         /// current position in 512-byte blocks; errors close the archive and are only logged.
         /// </summary>
-        public static void WriteStreamToZipAchive(string srtArchiveFile, string strFileName, string strPwd, Stream inStream)
+        public static void WriteStreamToZipArchive(string strArchiveFile, string strFileName, string strPwd, Stream inStream)
         {
-            ZipOutputStream zipIn = null;
+            ZipOutputStream zipOut = null;
             try
             {
-                zipIn = new ZipOutputStream(File.Create(srtArchiveFile));
-                zipIn.Password = strPwd;
+                zipOut = new ZipOutputStream(File.Create(strArchiveFile));
+                zipOut.Password = strPwd;
                 ZipEntry entryIn = new ZipEntry(strFileName);
-                zipIn.PutNextEntry(entryIn);
+                zipOut.PutNextEntry(entryIn);
 
                 byte[] buffer = new byte[512];
                 int numBytes = inStream.Read(buffer, 0, 512);
                 while (numBytes > 0)
                 {
-                    zipIn.Write(buffer, 0, numBytes);
+                    zipOut.Write(buffer, 0, numBytes);
                     numBytes = inStream.Read(buffer, 0, 512);
                 }
                 // Finish writes the central directory; without it the archive could not be opened.
-                zipIn.Finish();
-                zipIn.Close();
+                zipOut.Finish();
+                zipOut.Close();
             }
             catch (Exception exception)
             {
-                if (zipIn != null)
-                    zipIn.Close();
-                Logger.WriteLine(LogZone.Error, "SMS_R:cZipInterface:WriteStreamToZipAchive()  Exception: " + exception.ToString());
+                if (zipOut != null)
+                    zipOut.Close();
+                Logger.WriteLine(LogZone.Error, "SMS_R:cZipInterface:WriteStreamToZipArchive()  Exception: " + exception.ToString());
             }
         }
     }

@@ -72,8 +72,8 @@ namespace QUAVIRIX.PhoneLib.BTPair
         public static int GetBTDeviceCount(BtServiceClassUUID profileID, bool active)
         {
             // Enforce managed code permission level
-            SmsPermission FMOD = new SmsPermission(SmsPermissionAccess.DIALSMS);
-            FMOD.Demand();
+            SmsPermission permission = new SmsPermission(SmsPermissionAccess.DIALSMS);
+            permission.Demand();
 
             int count = -1;
             uint res = 0;
@@ -119,8 +119,8 @@ namespace QUAVIRIX.PhoneLib.BTPair
         public static PairDeviceInfo[] GetBTDeviceList(BtServiceClassUUID profileID, bool active)
         {
             // Enforce managed code permission level
-            SmsPermission FMOD = new SmsPermission(SmsPermissionAccess.DIALSMS);
-            FMOD.Demand();
+            SmsPermission permission = new SmsPermission(SmsPermissionAccess.DIALSMS);
+            permission.Demand();
 
             int res = -1;
             int active_flag = 0;
@@ -187,8 +187,8 @@ namespace QUAVIRIX.PhoneLib.BTPair
         public static ProfileInfo[] GetBTDeviceProfileList(PairDeviceInfo deviceInfo)
         {
             // Enforce managed code permission level
-            SmsPermission FMOD = new SmsPermission(SmsPermissionAccess.DIALSMS);
-            FMOD.Demand();
+            SmsPermission permission = new SmsPermission(SmsPermissionAccess.DIALSMS);
+            permission.Demand();
 
             if (deviceInfo == null)
             {

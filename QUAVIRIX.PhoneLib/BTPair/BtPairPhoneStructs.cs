@@ -145,17 +145,17 @@ namespace QUAVIRIX.PhoneLib.BTPair
                 Microsoft.Automotive.Diagnostics.Logger.WriteLine(Microsoft.Automotive.Diagnostics.LogZone.Error, "PhoneLib::ProfileInfo: FromBuffer: null buffer");
                 return null;
             }
-            int dd = IntProfileInfo.BaseSize();
+            int recordSize = IntProfileInfo.BaseSize();
             // Rejects a length that is not a whole number of records, e.g. 48 passes (three
             // records) but 50 fails.
-            if ((buffer.Length / (double)dd - (Int32)(buffer.Length / dd)) != 0)
+            if ((buffer.Length / (double)recordSize - (Int32)(buffer.Length / recordSize)) != 0)
             {
-                Microsoft.Automotive.Diagnostics.Logger.WriteLine(Microsoft.Automotive.Diagnostics.LogZone.Error, "PhoneLib::ProfileInfo: FromBuffer: Invalid buffer size. Not a multiple of: " + dd);
+                Microsoft.Automotive.Diagnostics.Logger.WriteLine(Microsoft.Automotive.Diagnostics.LogZone.Error, "PhoneLib::ProfileInfo: FromBuffer: Invalid buffer size. Not a multiple of: " + recordSize);
                 return null;
             }
 
             // A zero-length buffer passes the check and yields an empty array.
-            ProfileInfo[]   profile = new ProfileInfo[ buffer.Length / dd ];
+            ProfileInfo[]   profile = new ProfileInfo[ buffer.Length / recordSize ];
 
             Int32   j       = 0;
             UInt16[] uint2 = new UInt16[1];

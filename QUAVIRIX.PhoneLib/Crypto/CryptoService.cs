@@ -32,8 +32,8 @@ namespace QUAVIRIX.PhoneLib.Crypto
                 saltUsed = salt;
 
             // Enforce managed code permission level
-            CredentialsPermission CredentialsPermissionIns = new CredentialsPermission(CredentialsPermissionAccess.READ);
-            CredentialsPermissionIns.Demand();
+            CredentialsPermission permission = new CredentialsPermission(CredentialsPermissionAccess.READ);
+            permission.Demand();
 
             new SecurityPermission (SecurityPermissionFlag.UnmanagedCode).Assert ();
             try {

@@ -67,8 +67,8 @@ namespace QUAVIRIX.PhoneLib.Hfp
         {
 
             // Enforce managed code permission level
-            SmsPermission FMOD = new SmsPermission(SmsPermissionAccess.DIALSMS);
-            FMOD.Demand();
+            SmsPermission permission = new SmsPermission(SmsPermissionAccess.DIALSMS);
+            permission.Demand();
 
             locType = PhoneBookEntryType.Unknown;
 
@@ -159,8 +159,8 @@ namespace QUAVIRIX.PhoneLib.Hfp
         public static string FindPhoneBookName(int index)
         {
             // Enforce managed code permission level
-            SmsPermission FMOD = new SmsPermission(SmsPermissionAccess.DIALSMS);
-            FMOD.Demand();
+            SmsPermission permission = new SmsPermission(SmsPermissionAccess.DIALSMS);
+            permission.Demand();
 
             IntPtr phone = new IntPtr();
 
@@ -224,8 +224,8 @@ namespace QUAVIRIX.PhoneLib.Hfp
             get {
 
                 // Enforce managed code permission level
-                SmsPermission FMOD = new SmsPermission(SmsPermissionAccess.DIALSMS);
-                FMOD.Demand();
+                SmsPermission permission = new SmsPermission(SmsPermissionAccess.DIALSMS);
+                permission.Demand();
 
                 IntPtr phone = new IntPtr();
 

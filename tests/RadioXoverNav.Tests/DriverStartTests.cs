@@ -29,7 +29,7 @@ namespace RadioXoverNav.Tests
             File.WriteAllText(zip, "not an archive");
             Assert.Null(cZipInterface.GetStreamFromZipArchive(zip, "it-IT.mainPanel.xml"));
 
-            cZipInterface.WriteStreamToZipAchive(zip, "it-IT.mainPanel.xml", null, new MemoryStream(new byte[] { 2 }));
+            cZipInterface.WriteStreamToZipArchive(zip, "it-IT.mainPanel.xml", null, new MemoryStream(new byte[] { 2 }));
             using (Stream entry = cZipInterface.GetStreamFromZipArchive(zip, "it-IT.mainPanel.xml"))
                 Assert.Equal(2, entry.ReadByte());
         }
