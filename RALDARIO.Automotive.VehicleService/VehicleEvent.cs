@@ -244,9 +244,7 @@ namespace RALDARIO.Automotive.VehicleService
                     throw new ApplicationException(VehicleInterface.logName + this.className + ".T. Invalid value");
                 }
 
-                T converted = converter(value);
-
-                return converted;
+                return converter(value);
             }
         }
 

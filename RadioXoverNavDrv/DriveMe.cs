@@ -185,9 +185,7 @@ namespace RadioXoverNavDrv
                 {
                     if (isPhoneNumber(opt2))
                     {
-                        string sStringTemp;
-                        sStringTemp = "";
-                        sStringTemp = opt2;
+                        string sStringTemp = opt2;
                         opt2 = opt1;
                         opt1 = sStringTemp;
 
@@ -257,10 +255,8 @@ namespace RadioXoverNavDrv
         {
 
             Logger.WriteLine(LogZone.Info, "DriveMe:SendDriveMeMessage");
-            Int32 result = DriveMe.SendDriveMeMsg(Lat, Lon, DriveMeUse, infoString,
+            return DriveMe.SendDriveMeMsg(Lat, Lon, DriveMeUse, infoString,
                                        infoString.Length, languageId);
-            
-            return result;
 
         }
 
@@ -276,14 +272,10 @@ namespace RadioXoverNavDrv
             }
             // The tick count of the current time is used as the file name. Two messages in the
             // same tick would share a file, and the second would overwrite the first.
-            DateTime date = new DateTime();
-            date = DateTime.Now;
-            string fileId = date.Ticks.ToString();
+            string fileId = DateTime.Now.Ticks.ToString();
 
-            string sResult = saveDriveMeMessage(Lat, Lon, mac, bits,
+            return saveDriveMeMessage(Lat, Lon, mac, bits,
                                     opt1, opt2, fileId);
-
-            return sResult;
         }
 
         /// <summary>
@@ -363,7 +355,6 @@ namespace RadioXoverNavDrv
                 try
                 {
                     Logger.WriteLine(LogZone.Info, "DriveMe:findDriveMeMessages(): Found file");
-                    driveMeFile = new String[6];
                     // The id is the file name up to its first dot.
                     driveMeFile = getDriveMeMessage(file.Name.Split('.')[0]);
                     if (driveMeFile != null)

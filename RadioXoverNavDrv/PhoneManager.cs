@@ -97,7 +97,6 @@ namespace RadioXoverNavDrv
         /// </summary>
         public void LongPressKey(VirtualKey vkey)
         {
-            key = vkey;
             Thread longPressThread = new Thread(LongPressKeyThreaded);
             longPressThread.Start(vkey);
         }
@@ -122,24 +121,21 @@ namespace RadioXoverNavDrv
         {
             
             nphone =GetPhone(HFP_PHONETYPE_BLUETOOTH);
-            int ret = HFPHangUp(nphone);
-            return ret;
+            return HFPHangUp(nphone);
         }
 
         public int AnswerBT()
         {
             
             nphone = GetPhone(HFP_PHONETYPE_BLUETOOTH);
-            int ret = HFPAnswer(nphone);
-            return ret;
+            return HFPAnswer(nphone);
         }
 
         public int HangUpEB()
         {
             
             nphone = GetPhone(HFP_PHONETYPE_GSMMODULE);
-            int ret = HFPHangUp(nphone);
-            return ret;
+            return HFPHangUp(nphone);
         }
 
         public int GetCallerID()
@@ -149,9 +145,7 @@ namespace RadioXoverNavDrv
             uint numcount = (uint)num.Capacity;
 			
             nphone = GetPhone(HFP_PHONETYPE_BLUETOOTH);
-            int ret = HFPGetCallerID(nphone, num, ref numcount);
-            
-            return ret;
+            return HFPGetCallerID(nphone, num, ref numcount);
         }
 
         /// <summary>
@@ -193,7 +187,6 @@ namespace RadioXoverNavDrv
         /// null until setTypeResources runs.
         /// </summary>
         private string[] typeNumber = new string[3];        
-        private VirtualKey key = VirtualKey.Unknown;
 
         IntPtr nphone;
         
@@ -220,11 +213,10 @@ namespace RadioXoverNavDrv
             
             uint pdwIndex = 0;
             uint pdwLocType = 0;
-            string pwzNumber = number;
             string typeInNum = string.Empty;
             nphone = GetPhone(PhoneManager.HFP_PHONETYPE_BLUETOOTH);
 
-            HFPFindPhoneBookEntry(nphone, pwzNumber, ref pdwIndex, ref pdwLocType);
+            HFPFindPhoneBookEntry(nphone, number, ref pdwIndex, ref pdwLocType);
             
             if (PhoneManager.HFP_PNTYPE_LOC_WORK == pdwLocType)
             {

@@ -273,12 +273,12 @@ namespace RadioXoverNavDrv
         {
             if (!this.oCTM2.readPrivacySts())
             {
-                Logger.WriteLine("RNAV Display :\n" + wszMessage.ToString());
+                Logger.WriteLine("RNAV Display :\n" + wszMessage);
                 return cDisplayDrv.RadioNavWriteInfoMessage(nLayoutIndex, wszMessage);
             }
             else if (nLayoutIndex == (int)InfoCode.BTConnected || nLayoutIndex == (int)InfoCode.ClearBTConnected)
             {
-                Logger.WriteLine("RNAV Display :\n" + wszMessage.ToString());
+                Logger.WriteLine("RNAV Display :\n" + wszMessage);
                 return cDisplayDrv.RadioNavWriteInfoMessage(nLayoutIndex, wszMessage);
             }
             return 0;
@@ -321,8 +321,7 @@ namespace RadioXoverNavDrv
             else if (call1 && call2)
             {
                 // A single temp is reused for all four field swaps, one field at a time.
-                string save = string.Empty;
-                save = this.State;
+                string save = this.State;
                 this.State = this.State2;
                 this.State2 = save;
 

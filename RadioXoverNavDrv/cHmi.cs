@@ -292,13 +292,13 @@ namespace RadioXoverNavDrv
           // nothing was recognised.
           RequestQ= (Question)(speechPanel.Resources["NAV_DST_LST_T_05"]);
 
-          ((Microsoft.Automotive.Speech.Grammar)RequestQ.Grammars[0]).Recognition += new EventHandler(RequestQ_Recognition);
-          ((Microsoft.Automotive.Speech.SpeechInteraction)RequestQ).Ended += new Microsoft.Automotive.Speech.SpeechInteractionEndedEventHandler(RequestQ_Ended);
+          RequestQ.Grammars[0].Recognition += new EventHandler(RequestQ_Recognition);
+          RequestQ.Ended += new Microsoft.Automotive.Speech.SpeechInteractionEndedEventHandler(RequestQ_Ended);
 
           RequestQ2 = (Question)(speechPanel.Resources["NAV_DST_LST_H_06"]);
     
-          ((Microsoft.Automotive.Speech.Grammar)RequestQ2.Grammars[0]).Recognition += new EventHandler(RequestQ_Recognition);
-          ((Microsoft.Automotive.Speech.SpeechInteraction)RequestQ2).Ended += new Microsoft.Automotive.Speech.SpeechInteractionEndedEventHandler(RequestQ_Ended);
+          RequestQ2.Grammars[0].Recognition += new EventHandler(RequestQ_Recognition);
+          RequestQ2.Ended += new Microsoft.Automotive.Speech.SpeechInteractionEndedEventHandler(RequestQ_Ended);
 
         }
         else
@@ -345,7 +345,7 @@ namespace RadioXoverNavDrv
         else
             return string.Empty;
     }
-    //***************SUE08 Privacy********************//
+    //***************Privacy********************//
     public void AddPrivacyMenu(cUserSettings oUS)
     {
       try
@@ -354,10 +354,8 @@ namespace RadioXoverNavDrv
           return;
         // Preparing the privacy menu
         oUserSetting = oUS;
-        // The new MenuItem is replaced at once by the panel resource. The same resource instance
-        // is reused on every call.
-        MenuItem privacyItem = new MenuItem();
-        privacyItem = (MenuItem)mainPanel.FindResource("Privacy");
+        // The same panel resource instance is reused on every call.
+        MenuItem privacyItem = (MenuItem)mainPanel.FindResource("Privacy");
         // set the right vocal command !!!
         
         //User had disable privacy --> ask for enable !!
@@ -851,7 +849,7 @@ namespace RadioXoverNavDrv
         }
     }
 
-    //***************PRIVACY HANDLERS - SUE08 Privacy ********************//
+    //***************PRIVACY HANDLERS********************//
     //****************************************************************************//
     private void KeyEventHandlerPrivacy(object sender, Microsoft.Automotive.Windows.Input.KeyEventArgs e)
     {
@@ -930,7 +928,7 @@ namespace RadioXoverNavDrv
           break;
       }
     }
-    //***************PRIVACY HANDLERS - SUE08 Privacy ********************//
+    //***************PRIVACY HANDLERS********************//
     //****************************************************************************//
     private void keh_ExitOnSelection(object sender, Microsoft.Automotive.Windows.Input.KeyEventArgs e)
     {

@@ -115,7 +115,7 @@ namespace RadioXoverNavDrv
 
             // FileMode.Create truncates an existing file before serializing. Exceptions are not
             // caught here and pass to the caller, once the file is closed.
-            testFileStream = testFileStream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
+            testFileStream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
             if (!testFileStream.CanWrite)
             {
                 testFileStream.Close();
@@ -161,7 +161,7 @@ namespace RadioXoverNavDrv
                         // A file is kept if its name contains the device's Bluetooth address
                         // formatted as uppercase hex. One match among the devices is enough to
                         // keep it.
-                        if (file.Name.ToString().IndexOf(devices[i].BtAddr.ToString("X2")) != -1)
+                        if (file.Name.IndexOf(devices[i].BtAddr.ToString("X2")) != -1)
                         {
                             bDelete = false;
                         }

@@ -169,7 +169,7 @@ namespace QUAVIRIX.PhoneLib.BTPair
                 {
                     // Reads the eight 16-bit time fields in order year, month, day of week, day,
                     // hour, minute, second, milliseconds; index 2 (day of week) is skipped.
-                    device[i].m_stPairTime = new DateTime(uint2[0], (Int32)uint2[1], (Int32)uint2[3], uint2[4], uint2[5], uint2[6], uint2[7]);
+                    device[i].m_stPairTime = new DateTime(uint2[0], uint2[1], uint2[3], uint2[4], uint2[5], uint2[6], uint2[7]);
                 }
                 catch (ArgumentOutOfRangeException)
                 {   // just to make sure, if stime structure is corrupted

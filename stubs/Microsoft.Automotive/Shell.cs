@@ -19,8 +19,6 @@ namespace Microsoft.Automotive.Shell
 
     public class MenuItem
     {
-        public MenuItem() : this(string.Empty, string.Empty) { }
-
         internal MenuItem(string id, string text)
         {
             Id = id;
